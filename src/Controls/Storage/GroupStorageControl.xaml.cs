@@ -1,0 +1,45 @@
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace PrideTo.IPRecord.Main.Controls.Storage {
+    /// <summary>
+    /// Interaction logic for GroupStorageControl.xaml
+    /// </summary>
+    public partial class GroupStorageControl : UserControl {
+        public GroupStorageControl() {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Attached to every Slider in this control by the style. Each wheel event moves one
+        /// LargeChange, whatever the size of Delta.
+        /// </summary>
+        private void Slider_MouseWheel(object sender, MouseWheelEventArgs e) {
+            if (!(sender is Slider)) {
+                return;
+            }
+
+            Slider slider = (Slider) sender;
+
+            // A Delta of zero counts as scrolling down.
+            if (e.Delta > 0) {
+                // Clamped at the bounds: Value 95, LargeChange 10 and Maximum 100 gives 100, not
+                // 105.
+                if (slider.Value + slider.LargeChange > slider.Maximum) {
+                    slider.Value = slider.Maximum;
+                    return;
+                }
+
+                slider.Value = slider.Value + slider.LargeChange;
+            }
+            else {
+                if (slider.Value - slider.LargeChange < slider.Minimum) {
+                    slider.Value = slider.Minimum;
+                    return;
+                }
+
+                slider.Value = slider.Value - slider.LargeChange;
+            }
+        }
+    }
+}

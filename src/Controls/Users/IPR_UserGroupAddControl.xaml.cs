@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using PrideTo.IPRecord.Main.Messengers;
+
+namespace PrideTo.IPRecord.Main.Controls.Users {
+    public partial class IPR_UserGroupAddControl : UserControl {
+        /// <summary>
+        /// Only loads the XAML markup; this class sets no data context itself.
+        /// </summary>
+        public IPR_UserGroupAddControl() {
+            InitializeComponent();
+        }
+
+        private void Validation_Error(object sender, ValidationErrorEventArgs e)
+        {
+        }
+    }
+}
