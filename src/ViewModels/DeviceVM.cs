@@ -15,8 +15,6 @@ using PrideTo.IPRecord.Main.Controls.Device;
 using PrideTo.IPRecord.Main.Controls.Device.Editor;
 using PrideTo.IPRecord.Main.DShow;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.Main.Helpers.HelperFunc;
-using PrideTo.IPRecord.Main.Helpers.HelperFunc.WindowExtensions;
 using PrideTo.IPRecord.Main.Models;
 using PrideTo.IPRecord.Main.Properties;
 using PrideTo.IPRecord.Main.ViewModels.IPRWrappers;
