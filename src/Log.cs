@@ -12,38 +12,41 @@ namespace PrideTo.IPRecord.Main
     /// </summary>
     public static class Log
     {
-        private static readonly Logger _logger;
+        private static readonly LoggingRule _rule;
 
-        public static bool IsDebug { get; set; }
+        public static Logger Logger { get; }
 
         static Log()
         {
             var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PrideTo\\IPVideoRecord\\Client\\logs");
             var config = new LoggingConfiguration();
-            config.AddRule(LogLevel.Debug, LogLevel.Fatal, new FileTarget("file")
-            {
-                FileName = Path.Combine(dir, "client_${shortdate}.txt")
-            });
+            _rule = new LoggingRule("*", LogLevel.Info, LogLevel.Fatal, new FileTarget("file") { FileName = Path.Combine(dir, "client_${shortdate}.txt") });
+            config.LoggingRules.Add(_rule);
             LogManager.Configuration = config;
-            _logger = LogManager.GetLogger("Client");
+            Logger = LogManager.GetLogger("Client");
         }
 
-        public static void Debug(string message)
+        public static bool IsDebug
         {
-            if (IsDebug)
-                _logger.Debug(message);
+            get { return _rule.IsLoggingEnabledForLevel(LogLevel.Debug); }
+            set
+            {
+                if (value)
+                    _rule.EnableLoggingForLevel(LogLevel.Debug);
+                else
+                    _rule.DisableLoggingForLevel(LogLevel.Debug);
+                LogManager.ReconfigExistingLoggers();
+            }
         }
 
-        public static void Info(string message) => _logger.Info(message);
+        public static void Debug(string message) => Logger.Debug(message);
 
-        public static void Warn(string message) => _logger.Warn(message);
+        public static void Info(string message) => Logger.Info(message);
 
-        public static void Error(string message) => _logger.Error(message);
+        public static void Warn(string message) => Logger.Warn(message);
 
-        public static void LevelLog(LogLevel level, string message)
-        {
-            if (level != LogLevel.Debug || IsDebug)
-                _logger.Log(level, message);
-        }
+        public static void Error(string message) => Logger.Error(message);
+
+        public static void LevelLog(LogLevel level, string message) => Logger.Log(level, message);
     }
 }

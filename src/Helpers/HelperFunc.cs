@@ -126,7 +126,7 @@ namespace PrideTo.IPRecord.Main.Helpers
         /// <summary>
         /// Parses hex digit pairs without separators, e.g. "0AFF" gives 0x0A 0xFF.
         /// </summary>
-        public static byte[] HexStringToByteArray(string hex)
+        public static byte[] HexStringToByteArray(this string hex)
         {
             if (hex.Length % 2 != 0)
                 throw new FormatException("Нечетное число символов.");
