@@ -1,0 +1,88 @@
+using System.Security.Cryptography;
+using PrideTo.IPRecord.Main.Helpers;
+using Xunit;
+
+namespace Tests;
+
+public class EncryptDecryptTests
+{
+    [Theory]
+    [InlineData("admin")]
+    [InlineData("")]
+    [InlineData("Пароль with spaces & symbols #1")]
+    public void RoundTripGivesThePasswordBack(string pass)
+    {
+        var enc = EncryptDecrypt.EncryptString(pass, "phrase");
+        Assert.Equal(pass, EncryptDecrypt.DecryptString(enc, "phrase"));
+    }
+
+    [Fact]
+    public void CipherTextIsBase64HidesThePasswordAndDiffersEachTime()
+    {
+        var a = EncryptDecrypt.EncryptString("admin", "phrase");
+        var b = EncryptDecrypt.EncryptString("admin", "phrase");
+        Assert.NotEqual(a, b);
+        Assert.DoesNotContain("admin", a);
+        Assert.NotEmpty(System.Convert.FromBase64String(a));
+    }
+
+    [Fact]
+    public void AnotherPassphraseDoesNotRecoverThePassword()
+    {
+        var enc = EncryptDecrypt.EncryptString("secret-password", "phrase");
+        string dec;
+        try { dec = EncryptDecrypt.DecryptString(enc, "other"); }
+        catch (CryptographicException) { dec = null; }
+        Assert.NotEqual("secret-password", dec);
+    }
+}
+
+public class PlateTransliterationTests
+{
+    [Fact]
+    public void ConvertsBetweenLatinAndCyrillic()
+    {
+        Assert.Equal("А123ВС77", PlateTransliteration.Lat2Rus("A123BC77"));
+        Assert.Equal("A123BC77", PlateTransliteration.Rus2Lat("А123ВС77"));
+        Assert.Equal("а123вс", PlateTransliteration.Lat2RusLower("a123bc"));
+        Assert.Equal("a123bc", PlateTransliteration.Rus2LatLower("а123ВС"));
+        // Only the cased table of each direction applies; other letters pass through.
+        Assert.Equal("Аa1Z", PlateTransliteration.Lat2Rus("Aa1Z"));
+        Assert.Equal("Aа", PlateTransliteration.Rus2Lat("Аа"));
+        Assert.Equal("Бz", PlateTransliteration.Rus2LatLower("Бz"));
+        Assert.Throws<NullReferenceException>(() => PlateTransliteration.Lat2Rus(null));
+    }
+
+    [Theory]
+    [InlineData('7', true)]
+    [InlineData('X', true)]
+    [InlineData('x', true)]
+    [InlineData('Х', true)]
+    [InlineData('у', true)]
+    [InlineData('F', true)]
+    [InlineData('w', true)]
+    [InlineData('G', false)]
+    [InlineData('Б', false)]
+    [InlineData(' ', false)]
+    [InlineData('-', false)]
+    public void AcceptsDigitsAndPlateLetters(char c, bool ok)
+    {
+        Assert.Equal(ok, PlateTransliteration.IsCorrectChar(c));
+    }
+
+    [Theory]
+    [InlineData("A123BC77", true)]
+    [InlineData("а123вс", true)]
+    [InlineData("KZ123ABC", true)]
+    [InlineData("+79001234567", true)]
+    [InlineData("+Б!", true)]
+    [InlineData("A 123", false)]
+    [InlineData("A12G", false)]
+    [InlineData("", false)]
+    [InlineData("  ", false)]
+    [InlineData(null, false)]
+    public void ChecksWholePlates(string plate, bool ok)
+    {
+        Assert.Equal(ok, PlateTransliteration.IsCorrectPlate(plate));
+    }
+}
