@@ -38,7 +38,7 @@ namespace PrideTo.IPRecord.Main.Helpers
             return obj.GetType().GetMethod("DeepCopy", Type.EmptyTypes).Invoke(obj, null);
         }
 
-        public static T CloneNew<T>(T obj)
+        public static T CloneNew<T>(this T obj)
         {
             return (T)CloneObj(obj);
         }
@@ -170,7 +170,7 @@ namespace PrideTo.IPRecord.Main.Helpers
         /// Saves the picture (encoded image data) as a JPEG in the folder; returns the file, or ""
         /// when there is no data.
         /// </summary>
-        public static string SaveImageToFile(byte[] data, string path, string fileName, bool isClipboard)
+        public static string SaveImageToFile(this byte[] data, string path, string fileName, bool isClipboard)
         {
             if (data.Length == 0)
                 return "";
