@@ -1,4 +1,4 @@
-using static PrideTo.IPRecord.IPRThrift.IPRecordTypes;
+using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using System;
 
 namespace PrideTo.IPRecord.Main.Models

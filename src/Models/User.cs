@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Serialization;
-using static PrideTo.IPRecord.IPRThrift.IPRecordTypes;
+using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 
 namespace PrideTo.IPRecord.Main.Models
 {

@@ -19,7 +19,6 @@ using Thrift.Server;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
-using PrideTo.IPRecord.IPRThrift.IPRecordUser;
 
 using PrideTo.IPRecord.Main.Exceptions;
 using PrideTo.IPRecord.Main.Helpers;

@@ -1,4 +1,3 @@
-using PrideTo.IPRecord.IPRThrift.IPRecordDB;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.IPRThrift.Connect;
-using PrideTo.IPRecord.IPRThrift.Events;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Commands;
 using PrideTo.IPRecord.Main.ViewModels.ServerData;
@@ -26,9 +24,7 @@ using System.Xml.Serialization;
 using PrideTo.IPRecord.Main.Helpers.WinForms;
 using PrideTo.IPRecord.Main.Messages;
 using PrideTo.IPRecord.Main.ViewModels.Activation;
-using PrideTo.IPRecord.IPRThrift.VersionNumber;
 using PrideTo.IPRecord.Main.ViewModels.ServerConfig;
-using PrideTo.IPRecord.IPRThrift.VirtualCameras;
 
 namespace PrideTo.IPRecord.Main.ViewModels
 {

@@ -1,5 +1,5 @@
 using PrideTo.IPRecord.IPRThrift;
-using static PrideTo.IPRecord.IPRThrift.IPRecordTypes;
+using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 
 namespace PrideTo.IPRecord.Main.ViewModels.PlateReader {
     public enum PlateNumberCountry {
