@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PrideTo.IPRecord.Common.PermissionsUtils;
-using PrideTo.IPRecord.IPRCoreTypes;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.Main.ViewModels;
 using PasswordBox = System.Windows.Controls.PasswordBox;
@@ -40,6 +38,14 @@ namespace PrideTo.IPRecord.Main.Controls.PageControls
             if (DataContext is UserVM)
             {
                 (DataContext as UserVM).User.IsBase64HashPass = false;
+            }
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is UserVM)
+            {
+                (DataContext as UserVM).Pass = (sender as PasswordBox).Password;
             }
         }
     }
