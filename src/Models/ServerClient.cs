@@ -48,10 +48,4 @@ namespace PrideTo.IPRecord.Main.Models
 
         public List<String> DevicesWithShowedPlateRect { get; set; }
     }
-
-    public enum EServerReconnectType
-    {
-        OnLoad,
-        Repeat
-    }
 }

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Threading;
 using WrapRecordCommand = PrideTo.IPRecord.Main.Commands.DelegateCommand;
 using PrideTo.IPRecord.Main.Models;
-using IPRecordTypes = PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.IPRThrift;
 using IPRecordError = PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using NLog;
