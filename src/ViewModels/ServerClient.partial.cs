@@ -20,19 +20,13 @@ using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 
-using PrideTo.IPRecord.Main.Exceptions;
 using PrideTo.IPRecord.Main.Helpers;
 using PrideTo.IPRecord.Main.ViewModels;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingTrigger;
-using PrideTo.IPRecord.Main.ViewModels.HardwareForTrigger;
 using PrideTo.IPRecord.Main.ViewModels.IPRWrappers;
 using PrideTo.IPRecord.Main.ViewModels.PlateReader;
-using PrideTo.IPRecord.Main.ViewModels.ServerDrive;
 using PrideTo.IPRecord.Main.ViewModels.ServerJournal;
-using PrideTo.IPRecord.Main.ViewModels.Users;
 using PrideTo.IPRecord.Main.Commands;
-using PrideTo.IPRecord.Main.CSPlayer;
-using PrideTo.IPRecord.Main.VideoCaptureLib;
 
 using NLog;
 

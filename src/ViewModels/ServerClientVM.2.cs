@@ -14,7 +14,6 @@ using PrideTo.IPRecord.Main.ViewModels.ExecutingAction;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingCondition;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingDevice;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingTrigger;
-using PrideTo.IPRecord.Main.ViewModels.HotKeys;
 using PrideTo.IPRecord.Main.ViewModels.IPRWrappers;
 using PrideTo.IPRecord.Main.ViewModels.Other;
 using PrideTo.IPRecord.Main.ViewModels.PlateReader;

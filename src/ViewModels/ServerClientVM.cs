@@ -16,15 +16,11 @@ using PrideTo.IPRecord.Main.ViewModels.ExecutingTrigger;
 using System.Collections.Concurrent;
 using PrideTo.IPRecord.Main.ViewModels.Other;
 using PrideTo.IPRecord.Main.ViewModels.IPRWrappers;
-using PrideTo.IPRecord.Main.ViewModels.Gates;
 using System.Threading;
 using System.IO.Ports;
 using System.Net.Sockets;
 using System.Xml.Serialization;
-using PrideTo.IPRecord.Main.Helpers.WinForms;
-using PrideTo.IPRecord.Main.Messages;
 using PrideTo.IPRecord.Main.ViewModels.Activation;
-using PrideTo.IPRecord.Main.ViewModels.ServerConfig;
 
 namespace PrideTo.IPRecord.Main.ViewModels
 {
