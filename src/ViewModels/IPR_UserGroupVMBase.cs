@@ -27,7 +27,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
             if (usergroup.Privilege != null)
             {
-                _privilegeVM = new IPR_PrivilegeVM(usergroup.Privilege, this);
+                _privilegeVM = new IPR_PrivilegeVM(new(usergroup.Privilege), this);
             }
             else
             {

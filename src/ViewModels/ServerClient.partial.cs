@@ -189,7 +189,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
-                JournalList.Error(ex.Message, toStatusLbl: false);
+                JournalList.Error(ex.Message, showToast: false);
             }
         }
 
@@ -229,12 +229,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось получить снимок с номером. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось получить снимок с номером. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось получить снимок с номером. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось получить снимок с номером. " + ex.Message);
-                JournalList.Error("Не удалось получить снимок с номером. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось получить снимок с номером. " + ex.Message, showToast: true);
             }
             finally
             {
@@ -311,7 +311,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
-                JournalList.Error(ex.Message, toStatusLbl: false);
+                JournalList.Error(ex.Message, showToast: false);
             }
         }
 
@@ -340,12 +340,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось получить снимок. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось получить снимок. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось получить снимок. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось получить снимок. " + ex.Message);
-                JournalList.Error("Не удалось получить снимок. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось получить снимок. " + ex.Message, showToast: true);
             }
             finally
             {
@@ -664,12 +664,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось получить SMTPClientOptions. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось получить SMTPClientOptions. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось получить SMTPClientOptions. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось получить SMTPClientOptions. " + ex.Message);
-                JournalList.Error("Не удалось получить SMTPClientOptions. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось получить SMTPClientOptions. " + ex.Message, showToast: true);
             }
             finally
             {
@@ -730,12 +730,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось получить WebmoikaIntegration. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось получить WebmoikaIntegration. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось получить WebmoikaIntegration. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось получить WebmoikaIntegration. " + ex.Message);
-                JournalList.Error("Не удалось получить WebmoikaIntegration. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось получить WebmoikaIntegration. " + ex.Message, showToast: true);
             }
             finally
             {
@@ -793,12 +793,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось получить MoyamoikaIntegration. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось получить MoyamoikaIntegration. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось получить MoyamoikaIntegration. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось получить MoyamoikaIntegration. " + ex.Message);
-                JournalList.Error("Не удалось получить MoyamoikaIntegration. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось получить MoyamoikaIntegration. " + ex.Message, showToast: true);
             }
             finally
             {
@@ -853,12 +853,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось установить SMTPClientOptions. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось установить SMTPClientOptions. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось установить SMTPClientOptions. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось установить SMTPClientOptions. " + ex.Message);
-                JournalList.Error("Не удалось установить SMTPClientOptions. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось установить SMTPClientOptions. " + ex.Message, showToast: true);
             }
             finally
             {
@@ -910,12 +910,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось установить WebmoikaIntegrationOptions. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось установить WebmoikaIntegrationOptions. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось установить WebmoikaIntegrationOptions. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось установить WebmoikaIntegrationOptions. " + ex.Message);
-                JournalList.Error("Не удалось установить WebmoikaIntegrationOptions. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось установить WebmoikaIntegrationOptions. " + ex.Message, showToast: true);
             }
             finally
             {
@@ -968,12 +968,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPR_Exception ex)
             {
                 Log.Warn("Не удалось установить MoyamoikaIntegrationOptions. Server: " + ex.Mymessage);
-                JournalList.LevelLog(ex.Level, "Не удалось установить MoyamoikaIntegrationOptions. Server: " + ex.Mymessage, toStatusLbl: true);
+                JournalList.LevelLog(ex.Level, "Не удалось установить MoyamoikaIntegrationOptions. Server: " + ex.Mymessage, showToast: true);
             }
             catch (Exception ex)
             {
                 Log.Error("Не удалось установить MoyamoikaIntegrationOptions. " + ex.Message);
-                JournalList.Error("Не удалось установить MoyamoikaIntegrationOptions. " + ex.Message, toStatusLbl: true);
+                JournalList.Error("Не удалось установить MoyamoikaIntegrationOptions. " + ex.Message, showToast: true);
             }
             finally
             {

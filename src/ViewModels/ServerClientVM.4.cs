@@ -420,7 +420,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 if (usergroup.__isset.privilege)
                 {
                     // A sent privilege replaces the whole privilege view model, not single fields.
-                    usergroupvm.PrivilegeVM = new IPR_PrivilegeVM(usergroup.Privilege, usergroupvm);
+                    usergroupvm.PrivilegeVM = new IPR_PrivilegeVM(new(usergroup.Privilege), usergroupvm);
                 }
                 if (isevent)
                 {

@@ -892,7 +892,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                         // alert, so the alert window may be closed.
                                         if (newpltvm != null && ev.Plate.__isset.permission)//т.е. номер в конце оповещения
                                         {
-                                            Main.CheckCloseAlertWindow(newpltvm);//Проверим, не пора ли закрыть предупредительное окно
+                                            Main.CheckCloseAlertWindow(newpltvm, false);//Проверим, не пора ли закрыть предупредительное окно
                                         }
                                     }
                                     //Обновим список проездов для смены цвета и выполнения триггеров

@@ -5,7 +5,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Other
     /// </summary>
     public class TreeViewDecorativeItemUpperVM : TreeViewDecorativeItemVM
     {
-        public TreeViewDecorativeItemUpperVM(string name, string imagepath, ServerClientVM server)
+        public TreeViewDecorativeItemUpperVM(string name, string imagepath = null, ServerClientVM server = null)
             : base(name, imagepath, server)
         {   
         }

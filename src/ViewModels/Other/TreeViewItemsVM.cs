@@ -69,7 +69,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Other
 
     public class TreeViewItemGridTemplatesVM : TreeViewItemVM
     {
-        public TreeViewItemGridTemplatesVM(string name, string imagepath, ServerClientVM server) : base(name, imagepath, server)
+        public TreeViewItemGridTemplatesVM(string name, string imagepath, ServerClientVM server = null) : base(name, imagepath, server)
         {
             // Marks this node as client-side, unlike most sibling nodes, which keep the base
             // default.
@@ -144,7 +144,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Other
 
     public class TreeViewItemPlateExportVM : TreeViewItemVM
     {
-        public TreeViewItemPlateExportVM(string name, string imagepath, ServerClientVM server) : base(name, imagepath, server)
+        public TreeViewItemPlateExportVM(string name, string imagepath, ServerClientVM server = null) : base(name, imagepath, server)
         {
             // Marked as client-side like the grid-templates node.
             IsClient = true;
@@ -153,7 +153,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Other
 
     public class TreeViewItemTransportMonitoringVM : TreeViewItemVM
     {
-        public TreeViewItemTransportMonitoringVM(string name, string imagepath, ServerClientVM server) : base(name, imagepath, server)
+        public TreeViewItemTransportMonitoringVM(string name, string imagepath, ServerClientVM server = null) : base(name, imagepath, server)
         {
             // Marked as client-side like the grid-templates and plate-export nodes.
             IsClient = true;
