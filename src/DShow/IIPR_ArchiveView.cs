@@ -3,7 +3,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
-using static PrideTo.IPRecord.IPRThrift.IPRecordTypes;
+using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 
 namespace PrideTo.IPRecord.Main.DShow {
     public enum EFilterMode {

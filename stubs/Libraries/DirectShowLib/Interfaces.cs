@@ -10,7 +10,7 @@ namespace DirectShowLib
     {
     }
 
-    // Slots before the called ones are kept only to hold the vtable order.
+    // Slots before the called ones are kept only to hold the vtable order; a derived interface declares its base's slots again.
     [ComImport, Guid("56a86899-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IMediaFilter
     {
@@ -45,9 +45,9 @@ namespace DirectShowLib
     }
 
     [ComImport, Guid("56a868a9-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface IGraphBuilder
+    public interface IGraphBuilder : IFilterGraph
     {
-        [PreserveSig] int AddFilter([In] IBaseFilter pFilter, [In, MarshalAs(UnmanagedType.LPWStr)] string pName);
+        [PreserveSig] new int AddFilter([In] IBaseFilter pFilter, [In, MarshalAs(UnmanagedType.LPWStr)] string pName);
         void _RemoveFilter(); void _EnumFilters(); void _FindFilterByName(); void _ConnectDirect(); void _Reconnect(); void _Disconnect();
         void _SetDefaultSyncSource(); void _Connect(); void _Render(); void _RenderFile();
         [PreserveSig] int AddSourceFilter([In, MarshalAs(UnmanagedType.LPWStr)] string lpcwstrFileName, [In, MarshalAs(UnmanagedType.LPWStr)] string lpcwstrFilterName, out IBaseFilter ppFilter);
