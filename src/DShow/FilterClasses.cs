@@ -18,3 +18,17 @@ namespace PrideTo.IPRecord.Main.DShow
     public class GDCLmp4mux {
     }
 }
+
+namespace PrideTo.IPRecord.Main.DShow
+{
+    /// <summary>
+    /// Stand-in declaration of the server's archive/live source filter (a device-side DirectShow
+    /// filter installed with the server's tools). Its real class ID is not among these files, so this
+    /// ID is the project's own: where that filter is missing, creating it fails and the player reports
+    /// that the source filter could not be created.
+    /// </summary>
+    [ComImport]
+    [Guid("05D3B633-E796-4E2F-AFC7-090135902DE5")]
+    public class IPR_ArchiveView_Filter {
+    }
+}
