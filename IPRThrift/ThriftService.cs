@@ -39,7 +39,7 @@ namespace PrideTo.IPRecord.IPRThrift
         }
 
         /// <summary>
-        /// Opens the connection to SessionParam's address unless it is open.
+        /// Connects to SessionParam's address unless the connection is open.
         /// </summary>
         public void InitOpen()
         {
@@ -49,7 +49,6 @@ namespace PrideTo.IPRecord.IPRThrift
                     return;
                 _transport = new TSocketTransport(SessionParam.ConnectStr, SessionParam.Port, new TConfiguration());
                 _client = new IPR_Service.Client(new TBinaryProtocol(_transport));
-                Wait(_transport.OpenAsync());
             }
         }
 
