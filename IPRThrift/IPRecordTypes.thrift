@@ -15,7 +15,7 @@ enum IPR_LogLevel { IPR_LL_ALL = 0, IPR_LL_TRACE = 1, IPR_LL_DEBUG = 2, IPR_DEBU
 enum IPR_ServerJournalEventType { ED_RELE_SWICH = 0, ED_IN_SWITCH = 1, ED_GATE_OPEN = 2, ED_GATE_OPENED = 3, ED_GATE_OPENED_REMOTELY = 4, IPR_ERROR = 5, IPR_SJET_ALARM = 6, SJET_CAM_PICTURE = 7 }
 enum IPR_PrivilegeRights { DEVICE_CHANGE = 0, DEVICE_VIEW = 1, DEVICE_ADD = 2, SERVER_DEVICE_REMOVE = 3, ARCHIVE_VIEW = 4, SERVER_CHANGE = 5, SCHEDULE_CHANGE = 6, STORAGE_CHANGE = 7, JOURNAL_VIEW = 8, USERS_CHANGE = 9, PLATE_RECOG_CONFIG = 10, PLATE_RECOG_VIEW = 11, PLATE_RECOG_CHANGE = 12, PLATE_RECOG_REMOVE = 13, PLATE_ACCESS_LIST_CHANGE = 14, PLATE_PERMISSION_CHANGE = 15, EXECUTING_DEVICE_CONFIG = 16, EXECUTING_REACTION_CONFIG = 17, EXPORT_SERVER_DATA = 18 }
 enum IPR_PlateDirection { UNKNOWN = 0, Unknown = 0, PD_UNKNOWN = 0, NotDefined = 0, IN = 1, In = 1, PD_IN = 1, OUT = 2, Out = 2, PD_OUT = 2, EXIT = 2 }
-enum IPR_PlatePermission { PLATEPERM_UNDEFINED = 0, NotDefined = 0, PLATEPERM_PERMITTED = 1, AllowedManual = 1, IPR_PlatePermissionPass = 1, IPR_Plate_Permission_AllowG = 1, AllowedAuto = 2, IPR_PlatePermissionOpenBarrier = 2, IPR_Plate_Permission_AllowN = 2, DeniedManual = 3, IPR_PlatePermissionRejection = 3, IPR_Plate_Permission_DenyG = 3, DeniedAuto = 4, IPR_PlatePermissionCloseBarrier = 4, IPR_Plate_Permission_DenyN = 4 }
+enum IPR_PlatePermission { PLATEPERM_UNDEFINED = 0, NotDefined = 0, PLATEPERM_PERMITTED = 1, IPR_Plate_Permission_AllowG = 1, IPR_PlatePermissionOpenBarrier = 1, AllowedManual = 1, IPR_Plate_Permission_AllowN = 2, IPR_PlatePermissionPass = 2, AllowedAuto = 2, IPR_Plate_Permission_DenyN = 3, IPR_PlatePermissionRejection = 3, DeniedManual = 3, IPR_Plate_Permission_DenyG = 4, IPR_PlatePermissionCloseBarrier = 4, DeniedAuto = 4 }
 enum IPR_PlateNumberType { PLATENUMTYPE_UNDEFINED = -1 }
 enum IPR_PlateFromats { PLF_RUSSIA = 0, PLF_RUSSIA_OLD = 1, PLF_NIER = 2, PLF_NIER_OLD = 3, PLF_RUSSIA_TRAILER = 4, PLF_KAZAHSTAN = 5, PLF_KAZAHSTAN_NEW = 6, PLF_KAZAHSTAN_NEW_2 = 7, PLF_KAZAHSTAN_NEW_3 = 8 }
 enum IPR_InFrameDirecton { }
@@ -97,7 +97,7 @@ struct IPR_FindedDevice {
 struct IPR_ArchiveSearchParam { 1: string id, 2: i64 fromTime, 3: i64 toTime, 4: string archive_viewer_id, 5: string archive_export_id }
 struct IPR_ArchiveRecord { 1: i64 recnumber, 2: i64 start, 3: i64 stop, 4: MS_DeviceRecordMode reason, 5: bool isactive }
 struct IPR_GetPictureParam { 1: string camid, 2: i32 number, 3: IPR_LivePictureScaleFactor scaleFactor }
-struct IPR_Picture { 1: i32 fps }
+struct IPR_Picture { 1: binary data, 2: i32 fps }
 struct IPR_GetPictureResult { 1: list<IPR_Picture> pictures, 2: i32 nextframe }
 struct IPR_GetMetadataParam { 1: string camid }
 struct IPR_GetMetadataResult { 1: i32 channel, 2: i32 width, 3: i32 height }
