@@ -1,7 +1,6 @@
 using NLog;
 using PrideTo.IPRecord.Main.Controls.Archive;
 using PrideTo.IPRecord.Main.Controls.Device;
-using PrideTo.IPRecord.Main.Helpers.Converters;
 using PrideTo.IPRecord.Main.ViewModels;
 using PrideTo.IPRecord.Main.Views;
 using System;

@@ -3,10 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using PrideTo.IPRecord.Main.Controls.Operation;
 using PrideTo.IPRecord.Main.ViewModels;
-using PrideTo.IPRecord.Main.Windows;
-using PrideTo.IPRecord.Main.Workers;
 
 namespace PrideTo.IPRecord.Main.Controls.Device
 {

@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PrideTo.IPRecord.IPRCoreTypes;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.ViewModels;
-using PrideTo.IPRecord.Main.ViewModels.Base;
 
 namespace PrideTo.IPRecord.Main.Controls.PageControls
 {

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PrideTo.IPRecord.Common.PermissionsUtils;
-using PrideTo.IPRecord.IPRCoreTypes;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.Main.ViewModels;
 using PasswordBox = System.Windows.Controls.PasswordBox;

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using PrideTo.IPRecord.Main.Messengers;
 
 namespace PrideTo.IPRecord.Main.Controls.Users {
     public partial class IPR_UserGroupAddControl : UserControl {

@@ -2,7 +2,6 @@ using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Commands;
 using PrideTo.IPRecord.Main.Controls.Device;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.Main.ViewModels.DatBase;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingDevice;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingDevice.Options;
 using System;

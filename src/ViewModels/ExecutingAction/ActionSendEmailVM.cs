@@ -5,7 +5,6 @@ using PrideTo.IPRecord.Main.Helpers;
 using PrideTo.IPRecord.Main.ViewModels.PlateReader;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
-using PrideTo.IPRecord.MarshalByRefObjects.IPRecordRouting;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.Main.ViewModels.Camera;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingDevice;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using PrideTo.IPRecord.Main.ViewModels.ExecutingDevice.Params;
 
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.IPRThrift;
-using PrideTo.IPRecord.Main.Logic;
 namespace PrideTo.IPRecord.Main.ViewModels.ExecutingDevice
 {
     /// <summary>

@@ -6,7 +6,6 @@ using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Controls;
 using PrideTo.IPRecord.Main.Commands;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.Main.Viewer;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingDevice.Params;
 
 namespace PrideTo.IPRecord.Main.ViewModels.ExecutingDevice

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.Main.Viewer;
 using PrideTo.IPRecord.Main.Controls;
 using PrideTo.IPRecord.Main.Controls.Device;
 using PrideTo.IPRecord.Main.ViewModels.IPRThriftInterfaces;

@@ -6,10 +6,7 @@ using System.Threading;
 
 using PrideTo.IPRecord.Main.ViewModels.ExecutingCondition;
 using PrideTo.IPRecord.Main.ViewModels.ExecutingAction;
-using PrideTo.IPRecord.Main.ViewModels.Rules;
-using PrideTo.IPRecord.Main.ViewModels.Departament;
 using PrideTo.IPRecord.Main.Commands;
-using PrideTo.IPRecord.Main.Designer;
 using PrideTo.IPRecord.Main.Controls.Device;
 
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Controls;
 
 using PrideTo.IPRecord.IPRThrift;
-using PrideTo.IPRecord.Main.Logic;
 using PrideTo.IPRecord.Main.ViewModels.IPRThriftInterfaces;
 
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;

@@ -1,5 +1,4 @@
 using PrideTo.IPRecord.Main.Commands;
-using PrideTo.IPRecord.Main.Utils;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using System;
 using System.Collections.Generic;

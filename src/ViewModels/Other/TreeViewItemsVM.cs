@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using PrideTo.IPRecord.Main.Commands;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
-using PrideTo.IPRecord.Main.Serializers;
-using PrideTo.IPRecord.Main.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;

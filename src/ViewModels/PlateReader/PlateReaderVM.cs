@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Threading;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.Main.Enums;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using System.IO;
@@ -45,7 +44,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         private DelegateCommand<string> _importPlateAccessListFromClipBoardCommand;
 
         protected PlateReaderConfig _config = new PlateReaderConfig();
-        protected ConfigPath _configPath = new ConfigPath(isConfigNameUsedInPath: true);
+        protected ConfigPath _configPath = new ConfigPath(true);
 
         private ICollectionView _plateAccessListCollection = CollectionViewSource.GetDefaultView(new List<PlateItemVM>());
         private ICollectionView _plateAccessTypeListCollection = CollectionViewSource.GetDefaultView(new List<PlateItemVM>());

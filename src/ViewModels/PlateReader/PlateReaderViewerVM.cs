@@ -23,7 +23,6 @@ using PrideTo.IPRecord.Main.Helpers;
 using PrideTo.IPRecord.Main.ViewModels.PlateReader.Export;
 using PrideTo.IPRecord.Main.ViewModels.Report;
 using PrideTo.IPRecord.Main.ViewModels.ServerJournal;
-using PrideTo.IPRecord.Main.Windows;
 using MessageBox = System.Windows.MessageBox;
 
 namespace PrideTo.IPRecord.Main.ViewModels.PlateReader

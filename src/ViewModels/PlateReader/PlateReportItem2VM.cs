@@ -7,9 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Media;
-using PrideTo.IPRecord.Main.Common;
 using PrideTo.IPRecord.Main.Controls.PlateReader;
-using PrideTo.IPRecord.Main.ViewModels.CameraViews.ServerCameraView;
 
 namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
 {

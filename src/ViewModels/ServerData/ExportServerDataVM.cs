@@ -10,7 +10,6 @@ using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Commands;
 using PrideTo.IPRecord.Main.Helpers;
-using ServerModels;
 
 namespace PrideTo.IPRecord.Main.ViewModels.ServerData
 {

@@ -1,5 +1,4 @@
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
-using PrideTo.IPRecord.Main.ResourceManager;
 using PrideTo.IPRecord.Main.ViewModels.IPRThriftInterfaces;
 using PrideTo.IPRecord.Main.Commands;
 using System.Windows.Input;

@@ -1,6 +1,5 @@
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.Main.Commands;
-using PrideTo.IPRecord.Main.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
