@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.IPRThrift.Connect;
-using PrideTo.IPRecord.IPRThrift.Events;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Commands;
 using PrideTo.IPRecord.Main.ViewModels.ServerData;
@@ -18,17 +16,11 @@ using PrideTo.IPRecord.Main.ViewModels.ExecutingTrigger;
 using System.Collections.Concurrent;
 using PrideTo.IPRecord.Main.ViewModels.Other;
 using PrideTo.IPRecord.Main.ViewModels.IPRWrappers;
-using PrideTo.IPRecord.Main.ViewModels.Gates;
 using System.Threading;
 using System.IO.Ports;
 using System.Net.Sockets;
 using System.Xml.Serialization;
-using PrideTo.IPRecord.Main.Helpers.WinForms;
-using PrideTo.IPRecord.Main.Messages;
 using PrideTo.IPRecord.Main.ViewModels.Activation;
-using PrideTo.IPRecord.IPRThrift.VersionNumber;
-using PrideTo.IPRecord.Main.ViewModels.ServerConfig;
-using PrideTo.IPRecord.IPRThrift.VirtualCameras;
 
 namespace PrideTo.IPRecord.Main.ViewModels
 {

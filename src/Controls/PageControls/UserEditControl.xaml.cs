@@ -40,5 +40,13 @@ namespace PrideTo.IPRecord.Main.Controls.PageControls
                 (DataContext as UserVM).User.IsBase64HashPass = false;
             }
         }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is UserVM)
+            {
+                (DataContext as UserVM).Pass = (sender as PasswordBox).Password;
+            }
+        }
     }
 }
