@@ -6,7 +6,6 @@ using System.Windows.Input;
 using PrideTo.IPRecord.Main.Helpers;
 using PrideTo.IPRecord.Main.ViewModels;
 using PrideTo.IPRecord.Main.ViewModels.PlateReader;
-using MessageBox = PrideTo.IPRecord.Main.Helpers.WpfMessageBox;
 
 namespace PrideTo.IPRecord.Main.Controls.PlateReader
 {
