@@ -117,7 +117,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
       foreach (PlateItemVM plate in _plateList.OrderBy(p => p.Time))
       {
         IPR_PlateDirection direction = ext.IsTwoCamOneGate ? plate.CamDirection : plate.ReportDirection;
-        string number = ext.IsReportIgnoreRegion ? PlateTransliteration.Rus2Lat(plate.PlateWithoutRegion.ToUpper()) : plate.GetPlate(false, true);
+        string number = ext.IsReportIgnoreRegion ? plate.PlateWithoutRegion : plate.GetPlate(false, true);
         PlateReportItem2VM row;
         if (openRows.TryGetValue(number, out row))
         {
@@ -147,7 +147,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
     }
 
     /// <summary>
-    /// A row passes when its main plate holds the filter's number (Latin letters compared) and has its region, its
+    /// A row passes when its main plate holds the filter's number (in Latin letters) and has its region, its
     /// time is within the enabled date bounds and its stay within the enabled duration bounds.
     /// </summary>
     protected bool FilterItems(object obj)
@@ -158,7 +158,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
       ReportFilterVM filter = DurationOfPresenceQueryFilter.FilterVM;
       PlateItemVM plate = row.Plate;
       if (!string.IsNullOrEmpty(filter.PlateWithoutRegion) &&
-          !PlateTransliteration.Rus2Lat(plate.PlateWithoutRegion.ToUpper()).Contains(PlateTransliteration.Rus2Lat(filter.PlateWithoutRegion)))
+          !plate.PlateWithoutRegion.Contains(PlateTransliteration.Rus2Lat(filter.PlateWithoutRegion)))
         return false;
       if (!string.IsNullOrEmpty(filter.Region) && plate.Region != filter.Region)
         return false;
