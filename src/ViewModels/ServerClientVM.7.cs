@@ -1007,7 +1007,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                         break;
 
                     case MS_ServerEventType.EV_MS_NEED_UPADATE_LICENCE_PARAM:
-                        GetLicenceParam();
+                        GetLicenceParam(true);
                         break;
                     case MS_ServerEventType.EV_MS_APISERVER_PLATE_OPTIONS_CHANGED:
                         if (ApiCheckPlateOptionsVM != null)
