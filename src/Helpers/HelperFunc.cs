@@ -136,6 +136,12 @@ namespace PrideTo.IPRecord.Main.Helpers
             return bytes;
         }
 
+        /// <summary>The last second of the given day's start, e.g. 01.03 00:00:00 gives 01.03 23:59:59.</summary>
+        public static DateTime Add23H59M59Sec(this DateTime dt)
+        {
+            return dt.Add(new TimeSpan(23, 59, 59));
+        }
+
         public static BitmapImage ByteToImage(this byte[] data, int decodeWidth = 0, int decodeHeight = 0)
         {
             var image = new BitmapImage();

@@ -714,7 +714,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                             string strspeak;
                                             string numberwithfonema = "";
                                             //Если номер принадлежит России
-                                            if (pltvm.IndexBase == 643)
+                                            if (pltvm.NumberCountry == PlateNumberCountry.RUS)
                                             {
                                                 // The letter-to-speech map is built once on first
                                                 // use and then reused. It holds both Cyrillic and
@@ -757,10 +757,10 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                                     // Numbers longer than 8 characters are spoken one
                                                     // character at a time. Letters become their spoken
                                                     // name, and each character is followed by a pause.
-                                                    if (pltvm.Number.Length > 8)
+                                                    if (pltvm.GetPlate(true, true).Length > 8)
                                                     {
                                                         StringBuilder strB = new StringBuilder();
-                                                        foreach (char letnum in pltvm.Number)
+                                                        foreach (char letnum in pltvm.GetPlate(true, true))
                                                         {
                                                             if (Char.IsLetter(letnum))
                                                             {
@@ -786,20 +786,20 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                                         // index 8. For example, a 10-char "A123BC4577"
                                                         // speaks as "A, 123, в, эс, 77". Shorter numbers
                                                         // throw ArgumentOutOfRange, which is caught below.
-                                                        numberwithfonema = pltvm.Number.Substring(0, 1) + ", " +
-                                                                           pltvm.Number.Substring(1, 3) + ", " +
-                                                                           _dicRusLetterSpeak[pltvm.Number[4]] + ", " +
-                                                                           _dicRusLetterSpeak[pltvm.Number[5]];
-                                                        if (pltvm.Number.Length == 9)
+                                                        numberwithfonema = pltvm.GetPlate(true, true).Substring(0, 1) + ", " +
+                                                                           pltvm.GetPlate(true, true).Substring(1, 3) + ", " +
+                                                                           _dicRusLetterSpeak[pltvm.GetPlate(true, true)[4]] + ", " +
+                                                                           _dicRusLetterSpeak[pltvm.GetPlate(true, true)[5]];
+                                                        if (pltvm.GetPlate(true, true).Length == 9)
                                                         {
                                                             // Lengths above 8 never reach this branch. That
                                                             // leaves the 9-length case here unreachable, so the
                                                             // else always runs.
-                                                            numberwithfonema += ", " + pltvm.Number[8];
+                                                            numberwithfonema += ", " + pltvm.GetPlate(true, true)[8];
                                                         }
                                                         else
                                                         {
-                                                            numberwithfonema += ", " + pltvm.Number.Substring(8, 2);
+                                                            numberwithfonema += ", " + pltvm.GetPlate(true, true).Substring(8, 2);
                                                         }
                                                     }
                                                 }
@@ -811,7 +811,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                             // An empty phonetic string, from an exception or an
                                             // empty number, falls back to the plate's own speak
                                             // format.
-                                            if (pltvm.IndexBase == 643 && numberwithfonema.Length != 0)
+                                            if (pltvm.NumberCountry == PlateNumberCountry.RUS && numberwithfonema.Length != 0)
                                             {
                                                 strspeak = devvm.ClientCameraConfigObj.TriggerSpeekingNewPlateText + numberwithfonema;
                                             }
@@ -822,7 +822,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
                                             // Non-643 plates are spoken with the configured
                                             // English voice name.
-                                            HelperFunc.SpeechSpeak(strspeak, pltvm.IndexBase == 643 ? Main.SpeechSynthesizer.Voice.Name : Main.VoiceNameEnglish);
+                                            HelperFunc.SpeechSpeak(strspeak, pltvm.NumberCountry == PlateNumberCountry.RUS ? Main.SpeechSynthesizer.Voice.Name : Main.VoiceNameEnglish);
                                         }
 
                                     }
@@ -896,9 +896,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                         }
                                     }
                                     //Обновим список проездов для смены цвета и выполнения триггеров
-                                    newpltvm = Main.CarList.List.FirstOrDefault(carpltvm => carpltvm.Number == ev.Plate.Number
-                                                                                            && carpltvm.IndexRegion == ev.Plate.IndexRegion
-                                                                                            && carpltvm.ResultDateTime == ev.Plate.ResultDateTime);
+                                    newpltvm = Main.CarList.List.FirstOrDefault(carpltvm => carpltvm.ID == ev.Plate.Id);
                                     if (newpltvm != null)
                                     {
                                         newpltvm.Load(ev.Plate);

@@ -184,6 +184,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
 
         public ObservableCollection<PlateItemVM> OnlinePlateList { get; private set; }
 
+        public AccessControlChecker AccessControlChecker { get; } = new AccessControlChecker();
+
         //---------------------------------------------------------
 
         public void AddOnlinePlate(PlateItemVM pltvm)
@@ -212,8 +214,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             string newnum = PlateTransliteration.Rus2Lat(accnum.Number.ToUpper());
             foreach (PlateItemVM p in OnlinePlateList)
             {
-                if(p.GetPlate(isMultiLine: false, isCleanSpaces: true) == newnum)
-                    p.AccessNumber.Load(accnum, isChangeCaption: true);
+                if(p.GetPlate(false, true) == newnum)
+                    p.AccessNumber.Load(accnum, true);
             }
         }
 

@@ -654,6 +654,14 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         }
 
         /// <summary>
+        /// The number as spoken text: its characters one by one, e.g. "AB1234" gives "A B 1 2 3 4".
+        /// </summary>
+        public string ToSpeakStrFormat
+        {
+            get { return string.Join(" ", GetPlate(true, true).ToCharArray()); }
+        }
+
+        /// <summary>
         /// Получить в фоне картинку для номера в СБ.
         /// </summary>
         public void GetPlatePicture()

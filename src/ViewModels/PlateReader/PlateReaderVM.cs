@@ -45,7 +45,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         private DelegateCommand<string> _importPlateAccessListFromClipBoardCommand;
 
         protected PlateReaderConfig _config = new PlateReaderConfig();
-        protected ConfigPath _configPath = new ConfigPath(isConfigNameUsedInPath: true);
+        protected ConfigPath _configPath = new ConfigPath(true);
 
         private ICollectionView _plateAccessListCollection = CollectionViewSource.GetDefaultView(new List<PlateItemVM>());
         private ICollectionView _plateAccessTypeListCollection = CollectionViewSource.GetDefaultView(new List<PlateItemVM>());
@@ -189,7 +189,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             if (platevm == null) return;
             if (platevm.AccessListType == null) return;
 
-            bool isContinue = platevm.AccessListType.CheckAlert(platevm);
+            platevm.AccessListType.CheckAlert(platevm);
 
             if (!IsForceShowWindowAlert) return;
 

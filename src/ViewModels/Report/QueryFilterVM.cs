@@ -14,7 +14,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
   public class QueryFilterVM : ViewModelBaseNoDisposable
   {
     protected string _configFileName = "";
-    protected ConfigPath _configPath = new ConfigPath(isWriteLog: true);
+    protected ConfigPath _configPath = new ConfigPath(true);
     DelegateCommand _resetFilterCommand;
     protected bool _isShowQuery = true;
 
