@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Threading;
 using PrideTo.IPRecord.Main.Helpers;
-using PrideTo.IPRecord.Main.Enums;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using System.IO;
