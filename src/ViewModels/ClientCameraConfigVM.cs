@@ -14,6 +14,9 @@ namespace PrideTo.IPRecord.Main.ViewModels
         public Boolean IsWindowUnknownDir = true;
         public Boolean IsWindowInDir = true;
         public Boolean IsWindowOutDir = true; 
+        public Boolean TriggerSoundNewPlate;
+        public Boolean TriggerSpeakingNewPlate;
+        public String TriggerSpeekingNewPlateText = "";
         public ClientCameraConfig()
         { }
         public ClientCameraConfig(String id) { CamID = id; }
@@ -110,6 +113,48 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 // The raised name is not "IsCarMonitoring", so bindings to IsCarMonitoring are not
                 // told of this change.
                 OnPropertyChanged("IsInDirectionForCarMonitoring");
+            }
+        }
+        public Boolean TriggerSoundNewPlate
+        {
+            get
+            {
+                return _config.TriggerSoundNewPlate;
+            }
+            set
+            {
+                if (_config.TriggerSoundNewPlate == value) return;
+                _config.TriggerSoundNewPlate = value;
+                Device.Server.SaveClientCameraConfigList();
+                OnPropertyChanged("TriggerSoundNewPlate");
+            }
+        }
+        public Boolean TriggerSpeakingNewPlate
+        {
+            get
+            {
+                return _config.TriggerSpeakingNewPlate;
+            }
+            set
+            {
+                if (_config.TriggerSpeakingNewPlate == value) return;
+                _config.TriggerSpeakingNewPlate = value;
+                Device.Server.SaveClientCameraConfigList();
+                OnPropertyChanged("TriggerSpeakingNewPlate");
+            }
+        }
+        public String TriggerSpeekingNewPlateText
+        {
+            get
+            {
+                return _config.TriggerSpeekingNewPlateText;
+            }
+            set
+            {
+                if (_config.TriggerSpeekingNewPlateText == value) return;
+                _config.TriggerSpeekingNewPlateText = value;
+                Device.Server.SaveClientCameraConfigList();
+                OnPropertyChanged("TriggerSpeekingNewPlateText");
             }
         }
 

@@ -43,6 +43,13 @@ namespace PrideTo.IPRecord.Main.ViewModels
         public bool IsScreenshotClipboard = true;  // добавлять снимок в буфер обмена
         public bool IsEnableSelectFileProtocol = true;
         public int ShowAlertWindowAutoPermissionTimeout = 5;
+        public bool IsSoundOnAllowed = true;
+        public bool IsSoundOnBanned = true;
+        public bool IsSoundOnUnknown = true;
+        public bool IsSpeakOnAllowed = true;
+        public bool IsSpeakOnBanned = true;
+        public bool IsSpeakOnUnknown = true;
+        public string VoiceNameEnglish = "Microsoft Zira Desktop";
         public VideoSureillancePlateInfoConfig VideoSureillancePlateInfoConfig = new VideoSureillancePlateInfoConfig();
         public ShowToastConfig ShowToastConfig = new ShowToastConfig();
 

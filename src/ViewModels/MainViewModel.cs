@@ -1226,6 +1226,104 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
         #endregion ShowAlertWindowAutoPermissionTimeout
 
+        #region NewPlateSoundAndSpeech
+
+        public bool IsSoundOnAllowed
+        {
+            get { return MainConfig.IsSoundOnAllowed; }
+            set
+            {
+                if (value == MainConfig.IsSoundOnAllowed) return;
+                MainConfig.IsSoundOnAllowed = value;
+                OnPropertyChanged("IsSoundOnAllowed");
+                SerializeMainToXML();
+            }
+        }
+
+        public bool IsSoundOnBanned
+        {
+            get { return MainConfig.IsSoundOnBanned; }
+            set
+            {
+                if (value == MainConfig.IsSoundOnBanned) return;
+                MainConfig.IsSoundOnBanned = value;
+                OnPropertyChanged("IsSoundOnBanned");
+                SerializeMainToXML();
+            }
+        }
+
+        public bool IsSoundOnUnknown
+        {
+            get { return MainConfig.IsSoundOnUnknown; }
+            set
+            {
+                if (value == MainConfig.IsSoundOnUnknown) return;
+                MainConfig.IsSoundOnUnknown = value;
+                OnPropertyChanged("IsSoundOnUnknown");
+                SerializeMainToXML();
+            }
+        }
+
+        public bool IsSpeakOnAllowed
+        {
+            get { return MainConfig.IsSpeakOnAllowed; }
+            set
+            {
+                if (value == MainConfig.IsSpeakOnAllowed) return;
+                MainConfig.IsSpeakOnAllowed = value;
+                OnPropertyChanged("IsSpeakOnAllowed");
+                SerializeMainToXML();
+            }
+        }
+
+        public bool IsSpeakOnBanned
+        {
+            get { return MainConfig.IsSpeakOnBanned; }
+            set
+            {
+                if (value == MainConfig.IsSpeakOnBanned) return;
+                MainConfig.IsSpeakOnBanned = value;
+                OnPropertyChanged("IsSpeakOnBanned");
+                SerializeMainToXML();
+            }
+        }
+
+        public bool IsSpeakOnUnknown
+        {
+            get { return MainConfig.IsSpeakOnUnknown; }
+            set
+            {
+                if (value == MainConfig.IsSpeakOnUnknown) return;
+                MainConfig.IsSpeakOnUnknown = value;
+                OnPropertyChanged("IsSpeakOnUnknown");
+                SerializeMainToXML();
+            }
+        }
+
+        public string VoiceNameEnglish
+        {
+            get { return MainConfig.VoiceNameEnglish; }
+            set
+            {
+                if (value == MainConfig.VoiceNameEnglish) return;
+                MainConfig.VoiceNameEnglish = value;
+                OnPropertyChanged("VoiceNameEnglish");
+                SerializeMainToXML();
+            }
+        }
+
+        public System.Speech.Synthesis.SpeechSynthesizer SpeechSynthesizer { get; } = new System.Speech.Synthesis.SpeechSynthesizer();
+
+        /// <summary>
+        /// Folder of the program, which holds its sound files.
+        /// </summary>
+        public string PathLocalToolApp
+        {
+            get { return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); }
+        }
+
+        #endregion NewPlateSoundAndSpeech
+
         #region IsVisibleDirection
 
         public bool PlateInfoConfigIsVisibleDirection

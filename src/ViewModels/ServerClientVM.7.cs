@@ -21,6 +21,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
 {
     public partial class ServerClientVM : ServerClientBaseVM
     {
+        private Dictionary<char, string> _dicRusLetterSpeak;
+
         /// <summary>
         /// Removes the plates recognised on one plate camera from the server. Stops with a warning
         /// if the parameter is null, PlateReader is null or the camera id is unknown.
@@ -686,13 +688,15 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                     // The access-check result picks which Main sound and speech
                                     // options apply. Any result other than Allowed or Banned uses
                                     // the Unknown options.
-                                    switch (camplvm.AccessControlChecker.Check(pltvm))
+                                    switch (pltvm.Permission)
                                     {
-                                        case AccessRightEnum.Allowed:
+                                        case IPR_PlatePermission.AllowedManual:
+                                        case IPR_PlatePermission.AllowedAuto:
                                             isSound = Main.IsSoundOnAllowed;
                                             isSpeak = Main.IsSpeakOnAllowed;
                                             break;
-                                        case AccessRightEnum.Banned:
+                                        case IPR_PlatePermission.DeniedManual:
+                                        case IPR_PlatePermission.DeniedAuto:
                                             isSound = Main.IsSoundOnBanned;
                                             isSpeak = Main.IsSpeakOnBanned;
                                             break;
@@ -714,7 +718,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                             string strspeak;
                                             string numberwithfonema = "";
                                             //Если номер принадлежит России
-                                            if (pltvm.IndexBase == 643)
+                                            if (pltvm.NumberCountry == PlateNumberCountry.RUS)
                                             {
                                                 // The letter-to-speech map is built once on first
                                                 // use and then reused. It holds both Cyrillic and
@@ -757,10 +761,10 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                                     // Numbers longer than 8 characters are spoken one
                                                     // character at a time. Letters become their spoken
                                                     // name, and each character is followed by a pause.
-                                                    if (pltvm.Number.Length > 8)
+                                                    if (pltvm.GetPlate(true, true).Length > 8)
                                                     {
                                                         StringBuilder strB = new StringBuilder();
-                                                        foreach (char letnum in pltvm.Number)
+                                                        foreach (char letnum in pltvm.GetPlate(true, true))
                                                         {
                                                             if (Char.IsLetter(letnum))
                                                             {
@@ -786,20 +790,20 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                                         // index 8. For example, a 10-char "A123BC4577"
                                                         // speaks as "A, 123, в, эс, 77". Shorter numbers
                                                         // throw ArgumentOutOfRange, which is caught below.
-                                                        numberwithfonema = pltvm.Number.Substring(0, 1) + ", " +
-                                                                           pltvm.Number.Substring(1, 3) + ", " +
-                                                                           _dicRusLetterSpeak[pltvm.Number[4]] + ", " +
-                                                                           _dicRusLetterSpeak[pltvm.Number[5]];
-                                                        if (pltvm.Number.Length == 9)
+                                                        numberwithfonema = pltvm.GetPlate(true, true).Substring(0, 1) + ", " +
+                                                                           pltvm.GetPlate(true, true).Substring(1, 3) + ", " +
+                                                                           _dicRusLetterSpeak[pltvm.GetPlate(true, true)[4]] + ", " +
+                                                                           _dicRusLetterSpeak[pltvm.GetPlate(true, true)[5]];
+                                                        if (pltvm.GetPlate(true, true).Length == 9)
                                                         {
                                                             // Lengths above 8 never reach this branch. That
                                                             // leaves the 9-length case here unreachable, so the
                                                             // else always runs.
-                                                            numberwithfonema += ", " + pltvm.Number[8];
+                                                            numberwithfonema += ", " + pltvm.GetPlate(true, true)[8];
                                                         }
                                                         else
                                                         {
-                                                            numberwithfonema += ", " + pltvm.Number.Substring(8, 2);
+                                                            numberwithfonema += ", " + pltvm.GetPlate(true, true).Substring(8, 2);
                                                         }
                                                     }
                                                 }
@@ -811,18 +815,18 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                             // An empty phonetic string, from an exception or an
                                             // empty number, falls back to the plate's own speak
                                             // format.
-                                            if (pltvm.IndexBase == 643 && numberwithfonema.Length != 0)
+                                            if (pltvm.NumberCountry == PlateNumberCountry.RUS && numberwithfonema.Length != 0)
                                             {
                                                 strspeak = devvm.ClientCameraConfigObj.TriggerSpeekingNewPlateText + numberwithfonema;
                                             }
                                             else
                                             {
-                                                strspeak = devvm.ClientCameraConfigObj.TriggerSpeekingNewPlateText + pltvm.ToSpeakStrFormat;
+                                                strspeak = devvm.ClientCameraConfigObj.TriggerSpeekingNewPlateText + pltvm.GetPlate(true, true);
                                             }
 
                                             // Non-643 plates are spoken with the configured
                                             // English voice name.
-                                            HelperFunc.SpeechSpeak(strspeak, pltvm.IndexBase == 643 ? Main.SpeechSynthesizer.Voice.Name : Main.VoiceNameEnglish);
+                                            HelperFunc.SpeechSpeak(strspeak, pltvm.NumberCountry == PlateNumberCountry.RUS ? Main.SpeechSynthesizer.Voice.Name : Main.VoiceNameEnglish);
                                         }
 
                                     }
@@ -892,13 +896,11 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                         // alert, so the alert window may be closed.
                                         if (newpltvm != null && ev.Plate.__isset.permission)//т.е. номер в конце оповещения
                                         {
-                                            Main.CheckCloseAlertWindow(newpltvm);//Проверим, не пора ли закрыть предупредительное окно
+                                            Main.CheckCloseAlertWindow(newpltvm, true);//Проверим, не пора ли закрыть предупредительное окно
                                         }
                                     }
                                     //Обновим список проездов для смены цвета и выполнения триггеров
-                                    newpltvm = Main.CarList.List.FirstOrDefault(carpltvm => carpltvm.Number == ev.Plate.Number
-                                                                                            && carpltvm.IndexRegion == ev.Plate.IndexRegion
-                                                                                            && carpltvm.ResultDateTime == ev.Plate.ResultDateTime);
+                                    newpltvm = Main.CarList.List.FirstOrDefault(carpltvm => carpltvm.ID == ev.Plate.Id);
                                     if (newpltvm != null)
                                     {
                                         newpltvm.Load(ev.Plate);
@@ -949,7 +951,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                             }
                             else//Добавление в список проездов
                             {
-                                var anvmadd = new IPR_AccessNumberVM(ev.AccessNumber, PlateReader);
+                                var anvmadd = new IPR_AccessNumberVM(ev.AccessNumber, PlateReader, false);
                                 PlateReader.PlateAccessList.Add(anvmadd);
                                 Main.CarList.ChangeAccessList(anvmadd);
                             }
@@ -1007,7 +1009,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                         break;
 
                     case MS_ServerEventType.EV_MS_NEED_UPADATE_LICENCE_PARAM:
-                        GetLicenceParam();
+                        GetLicenceParam(false);
                         break;
                     case MS_ServerEventType.EV_MS_APISERVER_PLATE_OPTIONS_CHANGED:
                         if (ApiCheckPlateOptionsVM != null)

@@ -188,7 +188,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             if (platevm == null) return;
             if (platevm.AccessListType == null) return;
 
-            bool isContinue = platevm.AccessListType.CheckAlert(platevm);
+            platevm.AccessListType.CheckAlert(platevm);
 
             if (!IsForceShowWindowAlert) return;
 
