@@ -688,15 +688,13 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                     // The access-check result picks which Main sound and speech
                                     // options apply. Any result other than Allowed or Banned uses
                                     // the Unknown options.
-                                    switch (pltvm.Permission)
+                                    switch (camplvm.AccessControlChecker.Check(pltvm))
                                     {
-                                        case IPR_PlatePermission.AllowedManual:
-                                        case IPR_PlatePermission.AllowedAuto:
+                                        case AccessRightEnum.Allowed:
                                             isSound = Main.IsSoundOnAllowed;
                                             isSpeak = Main.IsSpeakOnAllowed;
                                             break;
-                                        case IPR_PlatePermission.DeniedManual:
-                                        case IPR_PlatePermission.DeniedAuto:
+                                        case AccessRightEnum.Banned:
                                             isSound = Main.IsSoundOnBanned;
                                             isSpeak = Main.IsSpeakOnBanned;
                                             break;
@@ -821,7 +819,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                             }
                                             else
                                             {
-                                                strspeak = devvm.ClientCameraConfigObj.TriggerSpeekingNewPlateText + pltvm.GetPlate(true, true);
+                                                strspeak = devvm.ClientCameraConfigObj.TriggerSpeekingNewPlateText + pltvm.ToSpeakStrFormat;
                                             }
 
                                             // Non-643 plates are spoken with the configured
@@ -1009,7 +1007,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                         break;
 
                     case MS_ServerEventType.EV_MS_NEED_UPADATE_LICENCE_PARAM:
-                        GetLicenceParam(false);
+                        GetLicenceParam(true);
                         break;
                     case MS_ServerEventType.EV_MS_APISERVER_PLATE_OPTIONS_CHANGED:
                         if (ApiCheckPlateOptionsVM != null)

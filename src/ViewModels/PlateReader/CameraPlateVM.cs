@@ -208,12 +208,12 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             if (accnum == null) return ;
 
             // The incoming number is uppercased and transliterated to Latin. Each listed plate is
-            // read as uppercase Latin too, so both sides are compared in the same form.
+            // read single-line with spaces removed, so both sides are compared in the same form.
             string newnum = PlateTransliteration.Rus2Lat(accnum.Number.ToUpper());
             foreach (PlateItemVM p in OnlinePlateList)
             {
-                if(p.GetPlate(isCyrilic: false, isUpper: true) == newnum)
-                    p.AccessNumber.Load(accnum, isCheckUnique: true);
+                if(p.GetPlate(false, true) == newnum)
+                    p.AccessNumber.Load(accnum, true);
             }
         }
 
