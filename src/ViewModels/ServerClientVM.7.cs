@@ -949,7 +949,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                             }
                             else//Добавление в список проездов
                             {
-                                var anvmadd = new IPR_AccessNumberVM(ev.AccessNumber, PlateReader, false);
+                                var anvmadd = new IPR_AccessNumberVM(ev.AccessNumber, PlateReader, true);
                                 PlateReader.PlateAccessList.Add(anvmadd);
                                 Main.CarList.ChangeAccessList(anvmadd);
                             }
