@@ -3,6 +3,7 @@ using OfficeOpenXml.Style;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Commands;
+using PrideTo.IPRecord.Main.Controls.Report;
 using PrideTo.IPRecord.Main.Helpers;
 using PrideTo.IPRecord.Main.ViewModels.PlateReader;
 using System;
