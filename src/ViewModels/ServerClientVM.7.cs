@@ -21,6 +21,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
 {
     public partial class ServerClientVM : ServerClientBaseVM
     {
+        private Dictionary<char, string> _dicRusLetterSpeak;
+
         /// <summary>
         /// Removes the plates recognised on one plate camera from the server. Stops with a warning
         /// if the parameter is null, PlateReader is null or the camera id is unknown.
@@ -892,7 +894,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                         // alert, so the alert window may be closed.
                                         if (newpltvm != null && ev.Plate.__isset.permission)//т.е. номер в конце оповещения
                                         {
-                                            Main.CheckCloseAlertWindow(newpltvm, false);//Проверим, не пора ли закрыть предупредительное окно
+                                            Main.CheckCloseAlertWindow(newpltvm, true);//Проверим, не пора ли закрыть предупредительное окно
                                         }
                                     }
                                     //Обновим список проездов для смены цвета и выполнения триггеров
@@ -947,7 +949,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                             }
                             else//Добавление в список проездов
                             {
-                                var anvmadd = new IPR_AccessNumberVM(ev.AccessNumber, PlateReader);
+                                var anvmadd = new IPR_AccessNumberVM(ev.AccessNumber, PlateReader, true);
                                 PlateReader.PlateAccessList.Add(anvmadd);
                                 Main.CarList.ChangeAccessList(anvmadd);
                             }
