@@ -180,6 +180,8 @@ namespace PrideTo.IPRecord.StandInServer
         Task Record(IPR_AuthID a, string camid, bool on, [CallerMemberName] string m = "") => Do(a, () =>
         {
             var cam = Find(_cams, camid, "Камера");
+            if (on && !cam.State.IsRecord) cam.Records.Add(new() { Recnumber = cam.Records.Count + 1, Start = DateTime.Now.Ticks, Stop = 0, Reason = MS_DeviceRecordMode.RECORD_BY_SCHEDULER, Isactive = true });
+            else if (!on && cam.State.IsRecord) cam.Records[^1].Stop = DateTime.Now.Ticks;
             cam.State.IsRecord = on;
             DevEv(new() { Type = EV_DEVICE_STATE_CAM, Id = camid, Camstate = Copy(cam.State) });
         }, m);
@@ -193,7 +195,9 @@ namespace PrideTo.IPRecord.StandInServer
             return new IPR_GetPictureResult { Pictures = new(), Nextframe = p.Number };
         });
         public Task<List<IPR_GetMetadataResult>> GetLiveMetadata2(IPR_AuthID a, IPR_GetMetadataParam p, CT c) => Do(a, () => { Find(_cams, p?.Camid, "Камера"); return new List<IPR_GetMetadataResult>(); });
-        public Task<List<IPR_ArchiveRecord>> ArchiveSearch(IPR_AuthID a, IPR_ArchiveSearchParam p, CT c) => Do(a, () => { Find(_cams, p?.Id, "Камера"); return new List<IPR_ArchiveRecord>(); });
+        public Task<List<IPR_ArchiveRecord>> ArchiveSearch(IPR_AuthID a, IPR_ArchiveSearchParam p, CT c) => Do(a, () => Find(_cams, p?.Id, "Камера").Records
+            .Where(r => r.Start <= p.ToTime && (r.Stop == 0 || r.Stop >= p.FromTime))
+            .Select(r => { var x = Copy(r); if (x.Stop == 0) x.Stop = DateTime.Now.Ticks; return x; }).ToList());
 
         public Task<List<IPR_Schedule>> ListSchedules(IPR_AuthID a, CT c) => Do(a, () => _schedules.Values.Select(Copy).ToList());
         public Task<IPR_Schedule> GetSchedule(IPR_AuthID a, string id, CT c) => Do(a, () => Copy(Find(_schedules, id, "Расписание")));
@@ -351,7 +355,7 @@ namespace PrideTo.IPRecord.StandInServer
                     Journal(ED_RELE_SWICH, $"Переключены реле \"{x.Name}\": устройство {Find(_execDevices, r?.DeviceId, "Исполнительное устройство").Name}, {string.Join(", ", (r.StateList ?? new()).Select(s => $"{s.Number}: {s.State}"))}");
                     break;
                 case IPR_ExecutingActionType.SET_CAM_PICTURE:
-                    Journal(SJET_CAM_PICTURE, $"Снимок камеры {Find(_cams, x.GetCamPicture?.Camid, "Камера").Param.Prop.Name} (\"{x.Name}\")");
+                    Journal(IPR_SJET_ALARM, $"Снимок камеры {Find(_cams, x.GetCamPicture?.Camid, "Камера").Param.Prop.Name} (\"{x.Name}\")");
                     break;
                 default:
                     throw Err($"Стенд-сервер не выполняет действия типа {x?.Type}", Warning);
@@ -369,10 +373,10 @@ namespace PrideTo.IPRecord.StandInServer
         public Task RemoveExecutingTrigger(IPR_AuthID a, string id, CT c) => Remove(a, _triggers, id, "Триггер", new() { Type = EV_SERV_EXECUTING_TRIGGER_REMOVED, Strparam = id });
 
         public Task<List<IPR_ServerJournalEvent>> ServerJournalEventsList(IPR_AuthID a, IPR_ServerJournalSearchParams p, CT c) => Do(a, () => _journal
-            .Where(e => (!Set(p.StartTime) || e.Time >= p.StartTime) && (!Set(p.FinishTime) || e.Time <= p.FinishTime) && (p.TypeList == null || p.TypeList.Count == 0 || p.TypeList.Contains(e.Type)))
+            .Where(e => (!Set(p.StartTime) || e.Time >= p.StartTime) && (!Set(p.FinishTime) || e.Time <= p.FinishTime) && (p.TypeList == null || p.TypeList.Count == 0 || p.TypeList.Contains(e.Type) || e.Type == IPR_SJET_ALARM))
             .Select(Copy).ToList());
         public Task<IPR_GetJournalCamPictureResult> GetJournalCamPicture(IPR_AuthID a, IPR_GetJournalCamPictureParam p, CT c) => Do(a, () =>
-            _journal.Any(e => e.IdEvent == p?.IdEvent && e.Type == SJET_CAM_PICTURE) ? new IPR_GetJournalCamPictureResult { Picture = Png } : throw Err($"У события {p?.IdEvent} нет снимка"));
+            _journal.Any(e => e.IdEvent == p?.IdEvent && e.Type == IPR_SJET_ALARM) ? new IPR_GetJournalCamPictureResult { Picture = Png } : throw Err($"У события {p?.IdEvent} нет снимка"));
 
         // Add (or change, for a known id), change (the fields set in x only) and remove for the lists kept by string id.
         Task Add<T>(IPR_AuthID a, Dictionary<string, T> d, T x, Func<T, IPR_ServerEvent> ev, Action<T> init = null, [CallerMemberName] string m = "") => Do(a, () =>
