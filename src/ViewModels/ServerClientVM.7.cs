@@ -684,6 +684,11 @@ namespace PrideTo.IPRecord.Main.ViewModels
                                 HelperFunc.RunInDispatcher(delegate//Добавляем номер в очередь в отдельном потоке, чтобы не зависал главный
                                 {
                                     camplvm.AddOnlinePlate(pltvm);
+                                    Main.AddLastPlate(pltvm);
+                                    devvm?.AddLastPlate(pltvm);
+                                    PlateReader.CheckPlateAlert(pltvm);
+                                    if (devvm != null && devvm.ClientCameraConfigObj.IsCarMonitoring) Main.CarList.AddNumber(pltvm);
+                                    if (Main.PlateReaderViewerVM.PlateExport.IsStarted) Main.PlateReaderViewerVM.PlateExport.AddOnlinePlate(pltvm);
                                     bool isSound, isSpeak;
                                     // The access-check result picks which Main sound and speech
                                     // options apply. Any result other than Allowed or Banned uses

@@ -253,7 +253,7 @@ namespace PrideTo.IPRecord.StandInServer
             PlateCamsChanged(before);
         });
         public Task<List<IPR_PlateItem>> GetPlateList(IPR_AuthID a, IPR_GetPlateListParam p, CT c) => Do(a, () => _plates
-            .Where(x => (string.IsNullOrEmpty(p.Camid) || x.Camid == p.Camid) && (!Set(p.FromTime) || x.Time >= p.FromTime) && (!Set(p.ToTime) || x.Time <= p.ToTime)
+            .Where(x => (string.IsNullOrEmpty(p.Camid) || p.Camid.Split(',').Contains(x.Camid)) && (!Set(p.FromTime) || x.Time >= p.FromTime) && (!Set(p.ToTime) || x.Time <= p.ToTime)
                 && (!Set(p.Period) || x.Time >= DateTime.Now.Ticks - p.Period) && (string.IsNullOrEmpty(p.Plate) || x.Plate.Contains(p.Plate, StringComparison.OrdinalIgnoreCase))
                 && (p.IsLoadNotAuthentic || x.IsAuthentic))
             .OrderByDescending(x => x.Time).Take(p.Limit > 0 ? p.Limit : int.MaxValue)

@@ -111,7 +111,7 @@ namespace PrideTo.IPRecord.Main.Controls.PlateReader
         private void CtrlCCopyCmdExecuted2(object sender, ExecutedRoutedEventArgs e)
         {
             var data = new SimpleCsvExport();
-            foreach (PlateItemVM item in lv2.SelectedItems)
+            foreach (PlateItemVM item in ((ListView)sender).SelectedItems)
             {
                 data.AddRow();
                 data["Номер"] = item.GetPlate(true, true);

@@ -426,7 +426,6 @@ namespace PrideTo.IPRecord.Main.Controls.PlateReader {
                 if (data == null) {
                     return;
                 }
-                UpdateMainImage();
                 // After the first 500 ms have passed, each new item enables the buttons at once.
                 // Before that, the startup timer still holds them.
                 if (!_disablePermissionButtonOnShowTimer.IsEnabled) {
@@ -444,6 +443,7 @@ namespace PrideTo.IPRecord.Main.Controls.PlateReader {
                     }
                 }
                 data.GetPlatePicture();
+                UpdateMainImage();
 
                 // Refit only when switching from an earlier item. On first assignment
                 // UserControl_Loaded does the fit.
