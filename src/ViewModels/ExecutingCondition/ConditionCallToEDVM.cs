@@ -57,9 +57,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingCondition
                 if (Server == null) return;
                             if (Server.ExecutingDeviceReleList == null) return;
 #region ExecutingDeviceReleList
-                // A fresh collection is built and assigned to the field directly, so no
-                // PropertyChanged is raised for ExecutingDeviceListVM here and bindings keep the
-                // previous instance until refreshed elsewhere.
+                // A fresh collection is built and assigned to the field directly, then the view is
+                // told, so its bindings move to the new instance.
                 var _executingDeviceListTemp = new ObservableCollection<ExecutingDeviceBaseVM>();
                 if (_clientStruct.__isset.listEDID == true)
                 {
@@ -75,6 +74,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingCondition
                 // The handler must be attached to the new instance, otherwise later edits of the
                 // list would not reach clientStruct.ListEDID.
                 _executingDeviceListVM.CollectionChanged += OnExecutingDeviceListChanged;
+                OnPropertyChanged("ExecutingDeviceListVM");
 #endregion ExecutingDeviceReleList
                 // Returning here leaves the access type list untouched, so it can still hold items
                 // of the previous struct.
@@ -94,6 +94,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingCondition
                 // Same as for devices: edits to the new list must write back into
                 // clientStruct.ListAccessType.
                 _accessTypeListVM.CollectionChanged += OnNewAcesstTypeListChanged;
+                OnPropertyChanged("AccessTypeListVM");
                 #endregion PlateAccessTypeList
             }
         }

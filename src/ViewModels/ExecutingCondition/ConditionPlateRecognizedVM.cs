@@ -496,7 +496,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingCondition
 
         private void UpdateAcceTypeListVM()
         {
-            // The backing field is replaced without raising NewAccessTypeListVM, and the old
+            // The backing field is replaced and NewAccessTypeListVM raised at the end; the old
             // handler stays attached to the previous collection.
             _newAccessTypeListVM = new ObservableCollection<IPR_AccessTypeVM>();
             _newAccessTypeListVM.CollectionChanged += OnNewAcesstTypeListChanged;
@@ -506,6 +506,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingCondition
                 if (vm != null)
                     _newAccessTypeListVM.Add(vm);
             }
+            OnPropertyChanged("NewAccessTypeListVM");
         }
         #endregion      /*Base*/
     }

@@ -30,17 +30,17 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingTrigger
             // Condition types that may be added, in the order they are shown.
             ConditionTypeToAddList = new ObservableCollection<IPR_ExecutingConditionType>();
             ConditionTypeToAddList.Add(IPR_ExecutingConditionType.PlateRecognized);
-            ConditionTypeToAddList.Add(IPR_ExecutingConditionType.PatrolCount);
-            ConditionTypeToAddList.Add(IPR_ExecutingConditionType.DateTime);
-            ConditionTypeToAddList.Add(IPR_ExecutingConditionType.Period);
+            ConditionTypeToAddList.Add(IPR_ExecutingConditionType.TIMEOUT);
+            ConditionTypeToAddList.Add(IPR_ExecutingConditionType.COM_PORT_RECEIVED);
+            ConditionTypeToAddList.Add(IPR_ExecutingConditionType.CALL_TO_ED);
 
             ActionTypeToAddList = new ObservableCollection<IPR_ExecutingActionType>()
                 {
-                    IPR_ExecutingActionType.LogEvent,
-                    IPR_ExecutingActionType.ExportImageTrigger,
-                    IPR_ExecutingActionType.ExportVideoTrigger,
-                    IPR_ExecutingActionType.CreateLog,
-                    IPR_ExecutingActionType.DisableExecutingTrigger
+                    IPR_ExecutingActionType.SCRIPT_RUN,
+                    IPR_ExecutingActionType.SEND_EMAIL,
+                    IPR_ExecutingActionType.RELE_SWITCH,
+                    IPR_ExecutingActionType.COM_PORT_SEND,
+                    IPR_ExecutingActionType.SET_CAM_PICTURE
                 };
             // Plate-list export is offered only when the server reports that capability.
             if (server.Capabilities.IsServerExportPlateList)
