@@ -329,7 +329,13 @@ namespace PrideTo.IPRecord.StandInServer
         public Task<List<IPR_ExecutingDeviceBase>> GetExecutingDeviceList(IPR_AuthID a, CT c) => Do(a, () => _execDevices.Values.Select(Copy).ToList());
         // No executing device answers on a COM port or over GSM here.
         public Task<List<IPR_ExecutingDeviceBase>> SearchExecutingDevices(IPR_AuthID a, IPR_SearchExecutingDeviceParam p, CT c) => Do(a, () => new List<IPR_ExecutingDeviceBase>());
-        public Task AddExecutingDevice(IPR_AuthID a, IPR_ExecutingDeviceBase d, CT c) => Add(a, _execDevices, d, x => new() { Type = EV_SERV_EXECUTING_DEVICE_LIST_CHANGED });
+        // The client sends the connection parameters; the server adds the device data: a Laurent board with its 4 relays, a COM port by its location.
+        public Task AddExecutingDevice(IPR_AuthID a, IPR_ExecutingDeviceBase d, CT c) => Add(a, _execDevices, d, x => new() { Type = EV_SERV_EXECUTING_DEVICE_LIST_CHANGED }, x =>
+        {
+            if (x.Network != null) { x.Network.Info ??= new() { Model = x.Network.Model.ToString() }; x.Options ??= new() { Rele = new() { ReleCount = 4 } }; }
+            if (x.Comport != null) x.Comport.Info ??= new() { PortName = x.Comport.Param?.SystemLocation };
+            x.Name ??= x.Network?.Param?.IpAddress ?? x.Comport?.Param?.SystemLocation;
+        });
         public Task ChangeExecutingDevice(IPR_AuthID a, IPR_ExecutingDeviceBase d, CT c) => Change(a, _execDevices, d, "Исполнительное устройство", x => new() { Type = EV_SERV_EXECUTING_DEVICE_CHANGE, ExecutingDevice = x });
         public Task RemoveExecutingDevice(IPR_AuthID a, string id, CT c) => Remove(a, _execDevices, id, "Исполнительное устройство", new() { Type = EV_SERV_EXECUTING_DEVICE_LIST_CHANGED });
 

@@ -52,6 +52,8 @@ namespace PrideTo.IPRecord.StandInServer
             _users["admin"] = new IPR_User { Login = "admin", Password = Hash("admin"), Usergroupid = admins.Id };
             var archive = new IPR_GroupStorage { Id = NewId(), Name = "Архив", Storagelist = new() };
             _groupStorages[archive.Id] = archive;
+            var always = new IPR_Schedule { Id = NewId(), Name = "Постоянная запись", Week = Enumerable.Range(0, 7).Select(_ => Enumerable.Repeat(IPR_RecordState.IPR_RECORD_STATE_ALWAYS, 24).ToList()).ToList() };
+            _schedules[always.Id] = always;
         }
 
         static string NewId() => Guid.NewGuid().ToString();
