@@ -357,7 +357,8 @@ namespace PrideTo.IPRecord.StandInServer
                     Journal(ED_RELE_SWICH, $"Переключены реле \"{x.Name}\": устройство {Find(_execDevices, r?.DeviceId, "Исполнительное устройство").Name}, {string.Join(", ", (r.StateList ?? new()).Select(s => $"{s.Number}: {s.State}"))}");
                     break;
                 case IPR_ExecutingActionType.SET_CAM_PICTURE:
-                    Journal(SJET_CAM_PICTURE, $"Снимок камеры {Find(_cams, x.GetCamPicture?.Camid, "Камера").Param.Prop.Name} (\"{x.Name}\")");
+                    foreach (var id in (x.GetCamPicture?.Camid ?? "").Split(','))
+                        Journal(SJET_CAM_PICTURE, $"Снимок камеры {Find(_cams, id, "Камера").Param.Prop.Name} (\"{x.Name}\")");
                     break;
                 default:
                     throw Err($"Стенд-сервер не выполняет действия типа {x?.Type}", Warning);
