@@ -30,8 +30,8 @@ enum IPR_ComPortParity { None = 0 }
 enum IPR_ComPortStopBits { One = 0 }
 enum IPR_ComPortCommandType { Text = 0, ASCI = 0, Bytepack = 1, HEX = 1 }
 enum IPR_ReleState { Open = 0 }
-enum IPR_ExecutingActionType { NONE = 0, GATE = 1, GateOpen = 1, SCRIPT_RUN = 2, SEND_EMAIL = 3, EAT_EMAIL = 3, RELE_SWITCH = 4, COM_PORT_SEND = 5, EXPORT_IN_XML = 6, ExportPlateList = 6, SET_CAM_PICTURE = 7, LogEvent = 8, ExportImageTrigger = 9, ExportVideoTrigger = 10, CreateLog = 11, DisableExecutingTrigger = 12 }
-enum IPR_ExecutingConditionType { NOTHING = 0, PLATE_RECOGNIZED = 1, PlateRecognized = 1, TIMEOUT = 2, COM_PORT_RECEIVED = 3, CALL_TO_ED = 4, PatrolCount = 5, DateTime = 6, Period = 7 }
+enum IPR_ExecutingActionType { NONE = 0, GATE = 1, GateOpen = 1, SCRIPT_RUN = 2, SEND_EMAIL = 3, EAT_EMAIL = 3, RELE_SWITCH = 4, COM_PORT_SEND = 5, EXPORT_IN_XML = 6, ExportPlateList = 6, SET_CAM_PICTURE = 7 }
+enum IPR_ExecutingConditionType { NOTHING = 0, PLATE_RECOGNIZED = 1, PlateRecognized = 1, TIMEOUT = 2, COM_PORT_RECEIVED = 3, CALL_TO_ED = 4 }
 enum IPR_ExecutingTriggerType { GENERAL = 0, GATE = 1 }
 enum IPR_TimeInterval { DAY_IN_WEEK = 0 }
 enum IPR_WeekDay { MONDAY = 0, TUESDAY = 1, WEDNESDAY = 2, THURSDAY = 3, FRIDAY = 4, SATURDAY = 5, SUNDAY = 6 }
