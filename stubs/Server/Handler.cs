@@ -182,6 +182,8 @@ namespace PrideTo.IPRecord.StandInServer
             var cam = Find(_cams, camid, "Камера");
             cam.State.IsRecord = on;
             DevEv(new() { Type = EV_DEVICE_STATE_CAM, Id = camid, Camstate = Copy(cam.State) });
+            cam.Param.Prop.IsConstantRecord = on;
+            DevEv(new() { Type = EV_DEVICE_CHANGED, Id = camid, Devparam = new() { Prop = new() { IsConstantRecord = on } } });
         }, m);
         // No camera answers on this machine's network: a search starts, ends and finds none.
         public Task SearchDevices(IPR_AuthID a, CT c) => Do(a, () => { Sev(new() { Type = EV_SERV_SEARCH_DEVICES_START }); Sev(new() { Type = EV_SERV_SEARCH_DEVICES_END }); });
