@@ -132,7 +132,7 @@ namespace PrideTo.IPRecord.StandInServer
                 Info = new() { Id = NewId(), Manufacturer = "", Model = "", Macadress = "", Version = "", Firmware = "", Protocol = p.Protocol },
                 Param = new()
                 {
-                    Prop = new() { Name = p.Devconn.Connectstr, Isenabled = true, Isactive = false, IsEnableSecond = !string.IsNullOrEmpty(p.Devconn.Rtsp2), IsActiveSecond = false, IsConstantRecord = false, Recordmode = IPR_DeviceRecordMode.OFF_MODE, Schedule_id = "", Idgroupstorage = _groupStorages.Keys.FirstOrDefault() ?? "" },
+                    Prop = new() { Name = p.Devconn.Connectstr, Isenabled = true, Isactive = false, IsEnableSecond = !string.IsNullOrEmpty(p.Devconn.Rtsp2), IsActiveSecond = false, IsConstantRecord = false, Recordmode = IPR_DeviceRecordMode.OFF_MODE, Schedule_id = _schedules.Keys.FirstOrDefault() ?? "", Idgroupstorage = _groupStorages.Keys.FirstOrDefault() ?? "" },
                     Conn = Copy(p.Devconn),
                     Motiondetect = new() { Threshold = 50, Mode = IPR_DetectorMode.EVERY_FRAME, MaskBinary = [] },
                     Platedetect = new()
