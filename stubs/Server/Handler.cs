@@ -132,7 +132,7 @@ namespace PrideTo.IPRecord.StandInServer
                 Info = new() { Id = NewId(), Manufacturer = "", Model = "", Macadress = "", Version = "", Firmware = "", Protocol = p.Protocol },
                 Param = new()
                 {
-                    Prop = new() { Name = p.Devconn.Connectstr, Isenabled = true, Isactive = false, IsEnableSecond = !string.IsNullOrEmpty(p.Devconn.Rtsp2), IsActiveSecond = false, IsConstantRecord = false, Recordmode = IPR_DeviceRecordMode.OFF_MODE, Schedule_id = "", Idgroupstorage = _groupStorages.Keys.FirstOrDefault() ?? "" },
+                    Prop = new() { Name = p.Devconn.Connectstr, Isenabled = true, Isactive = false, IsEnableSecond = !string.IsNullOrEmpty(p.Devconn.Rtsp2), IsActiveSecond = false, IsConstantRecord = false, Recordmode = IPR_DeviceRecordMode.OFF_MODE, Schedule_id = _schedules.Keys.FirstOrDefault() ?? "", Idgroupstorage = _groupStorages.Keys.FirstOrDefault() ?? "" },
                     Conn = Copy(p.Devconn),
                     Motiondetect = new() { Threshold = 50, Mode = IPR_DetectorMode.EVERY_FRAME, MaskBinary = [] },
                     Platedetect = new()
@@ -182,6 +182,8 @@ namespace PrideTo.IPRecord.StandInServer
             var cam = Find(_cams, camid, "Камера");
             cam.State.IsRecord = on;
             DevEv(new() { Type = EV_DEVICE_STATE_CAM, Id = camid, Camstate = Copy(cam.State) });
+            cam.Param.Prop.IsConstantRecord = on;
+            DevEv(new() { Type = EV_DEVICE_CHANGED, Id = camid, Devparam = new() { Prop = new() { IsConstantRecord = on } } });
         }, m);
         // No camera answers on this machine's network: a search starts, ends and finds none.
         public Task SearchDevices(IPR_AuthID a, CT c) => Do(a, () => { Sev(new() { Type = EV_SERV_SEARCH_DEVICES_START }); Sev(new() { Type = EV_SERV_SEARCH_DEVICES_END }); });
