@@ -164,6 +164,12 @@ namespace PrideTo.IPRecord.Main.Helpers
         /// </summary>
         public static string SaveScreenshot(FrameworkElement element, string path, string fileName, bool isClipboard)
         {
+            if (element.ActualWidth == 0 || element.ActualHeight == 0)
+            {
+                // A player shown only through a brush is never laid out: lay it out at its own size.
+                element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                element.Arrange(new Rect(element.DesiredSize));
+            }
             int width = (int)element.ActualWidth, height = (int)element.ActualHeight;
             if (width == 0 || height == 0)
                 return "";
