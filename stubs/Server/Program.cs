@@ -10,7 +10,11 @@ using Thrift.Transport;
 using Thrift.Transport.Server;
 
 int port = args.Length > 0 ? int.Parse(args[0]) : 9460;
-var transport = new TServerSocketTransport(new TcpListener(IPAddress.Loopback, port), new TConfiguration(), 0);
-var server = new TThreadPoolAsyncServer(new IPR_Service.AsyncProcessor(new Handler()), transport, new TTransportFactory(), new TBinaryProtocol.Factory());
 Console.WriteLine($"IPRecord stand-in server on 127.0.0.1:{port}");
-await server.ServeAsync(CancellationToken.None);
+await Serve(new TcpListener(IPAddress.Loopback, port), CancellationToken.None);
+
+public partial class Program
+{
+    public static Task Serve(TcpListener listener, CancellationToken stop) => new TThreadPoolAsyncServer(new IPR_Service.AsyncProcessor(new Handler()),
+        new TServerSocketTransport(listener, new TConfiguration(), 0), new TTransportFactory(), new TBinaryProtocol.Factory()).ServeAsync(stop);
+}
