@@ -44,6 +44,18 @@ namespace Tests
         protected void OnNewSession(Action<ThriftService> call) { var s = Manager.CreateNewSession(); s.Execute(() => call(s)); }
         // ServerClientVM's event timer: InitOpen and ListEvents on the event session.
         protected List<IPR_EventResult> Events() { Manager.EventService.InitOpen(); return Manager.EventService.ListEvents(); }
+        // ServerClientVM.AddDevicesOnServer: AddDevice on a session of its own, opened and closed around the call.
+        protected string AddCamera(string url)
+        {
+            var s = Manager.CreateNewSession();
+            try
+            {
+                s.InitOpen();
+                return s.AddDevice(new IPR_AddDeviceParam { Protocol = IPR_ProtocolType.RTSP, Devconn = new IPR_DeviceConnect { Connectstr = url, Rtsp1 = url, Rtsp2 = "" } }).Id;
+            }
+            finally { s.Close(); }
+        }
+
         protected IPR_ServerEvent ServerEvent(IPR_ServerEventType type) => Events().Last(e => e.Serverevent?.Type == type).Serverevent;
 
         public void Dispose()
