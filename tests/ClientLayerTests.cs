@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ExecuteOnABrokenConnectionClosesItAndTheNextExecuteReconnects()
+        public async Task ExecuteOnABrokenConnectionClosesItAndTheNextExecuteReconnects()
         {
             _manager.ChiefService.Execute(() => SignIn(_manager.ChiefService));
             var session = _manager.CreateNewSession();
@@ -87,7 +87,10 @@ namespace Tests
             Assert.True(dropped is IOException || dropped is TTransportException, dropped?.ToString());
             session.InitOpen();
             Assert.True(SpinWait.SpinUntil(() => Accepted == 3, 5000));
-            lock (_accepted) { _accepted[2].WriteAsync(new byte[8], default).Wait(); _accepted[2].FlushAsync(default).Wait(); }
+            TTransport third;
+            lock (_accepted) third = _accepted[2];
+            await third.WriteAsync(new byte[8], default);
+            await third.FlushAsync(default);
             Assert.IsAssignableFrom<TException>(Record.Exception(() => session.Execute(() => session.Ping())));
             session.Execute(() => session.Ping());
             Assert.Equal(4, Accepted);

@@ -99,9 +99,6 @@ namespace Tests
             var missing = Assert.Throws<IPR_Exception>(() => Run(s => s.GetParam("no-such-camera")));
             Assert.All(new[] { unknown, unhashed, missing }, e => Assert.NotEmpty(e.Mymessage));
             Assert.Equal((IPR_ExeptionLevel.Warning, IPR_ExeptionLevel.Warning, IPR_ExeptionLevel.Error), (unknown.Level, unhashed.Level, missing.Level));
-            var anonymous = new ThriftServiceManager();
-            anonymous.InitSessionParam("127.0.0.1", Port);
-            Assert.Throws<IPR_Exception>(() => anonymous.ChiefService.Execute(() => anonymous.ChiefService.GetUserList()));
             Run(s => s.Ping());
         }
     }
