@@ -1,4 +1,4 @@
-// Jobs 3 and 4: cameras on the server, and a saved live-view template whose camera answers the live picture loop.
+// Jobs 3, 4 and 10: cameras on the server and their archive, and a saved live-view template whose camera answers the live picture loop.
 using System.Xml.Serialization;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
@@ -10,7 +10,7 @@ namespace Tests
 {
     public class CameraTests : StandInTests
     {
-        // Search, add, DeviceVM's partial ChangeParam calls (general, record mode, plate rectangle, disable), recording, removal.
+        // Search, add, DeviceVM's partial ChangeParam calls (general, record mode, plate rectangle, disable), recording, archive search (job 10), removal.
         [Fact]
         public void CameraAddedEditedRecordedAndRemoved()
         {
@@ -35,6 +35,10 @@ namespace Tests
             Assert.True(Events().Last(e => e.Deviceevent?.Type == IPR_DeviceEventType.EV_DEVICE_STATE_CAM).Deviceevent.Camstate.IsRecord);
             Run(s => s.StopRecord(id));
             Assert.False(Get(s => s.StatusDevice(id)).IsRecord);
+            var archive = Manager.CreateNewSession();
+            archive.InitOpen();
+            Assert.Empty(archive.ArchiveSearch(new IPR_ArchiveSearchParam { Id = id, FromTime = DateTime.Today.Ticks, ToTime = DateTime.Now.Ticks, Archive_viewer_id = Guid.NewGuid().ToString() }));
+            archive.Close();
 
             Run(s => s.RemoveDevice(new IPR_RemoveDeviceParam { CamID = id, IsRemoveRecognizedNumbers = true }));
             Assert.Empty(Get(s => s.ListDevices()));
