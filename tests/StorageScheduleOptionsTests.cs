@@ -36,6 +36,7 @@ namespace Tests
         [Fact]
         public void ScheduleAddedEditedAndRemoved()
         {
+            int before = Get(s => s.ListSchedules()).Count;
             var week = Enumerable.Range(0, 7).Select(d => Enumerable.Repeat(d < 5 ? IPR_RecordState.IPR_RECORD_STATE_ALWAYS : IPR_RecordState.IPR_RECORD_STATE_NO, 24).ToList()).ToList();
             var schedule = new IPR_Schedule { Id = Guid.NewGuid().ToString(), Name = "Будни", Week = week };
             Run(s => s.AddSchedule(schedule));
@@ -45,11 +46,11 @@ namespace Tests
             schedule.Name = "Рабочие дни";
             Run(s => s.AddSchedule(schedule));
             Assert.Equal("Рабочие дни", Get(s => s.GetSchedule(ServerEvent(IPR_ServerEventType.EV_SERV_ADD_FILE_TO_PLAY_LIST).Strparam)).Name);
-            Assert.Single(Get(s => s.ListSchedules()));
+            Assert.Equal(before + 1, Get(s => s.ListSchedules()).Count);
 
             Run(s => s.RemoveSchedule(id));
             Assert.Equal(id, ServerEvent(IPR_ServerEventType.EV_SERV_DEL_FILE_FROM_PLAY_LIST).Strparam);
-            Assert.Empty(Get(s => s.ListSchedules()));
+            Assert.Equal(before, Get(s => s.ListSchedules()).Count);
         }
 
         // ServerClientVM.3 and ServerClient.partial: each option set is read back where the client reads it, and reported.
