@@ -13,5 +13,10 @@ namespace PrideTo.IPRecord.Main.Controls.Users {
         public IPR_UserControl() {
             InitializeComponent();
         }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e) {
+            if (DataContext is IPR_UserVM vm)
+                vm.Password = ((PasswordBox)sender).Password;
+        }
     }
 }

@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using PrideTo.IPRecord.Main.ViewModels;
 
 namespace PrideTo.IPRecord.Main.Controls.Users {
     public partial class IPR_UserGroupAddControl : UserControl {
@@ -11,6 +13,12 @@ namespace PrideTo.IPRecord.Main.Controls.Users {
 
         private void Validation_Error(object sender, ValidationErrorEventArgs e)
         {
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is IPR_UserGroupAddVM vm)
+                vm.UserVM.Password = ((PasswordBox)sender).Password;
         }
     }
 }
