@@ -1140,7 +1140,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 // them, the object keeps the edited values.
                 if (usergroupvm.Name != usergroupvm.EditedName)
                 {
-                    usergroupvm.IPR_UserGroup.Name = usergroupvm.EditedName;
+                    usergroupvm.Name = usergroupvm.EditedName;
                 }
                 if (usergroupvm.PrivilegeVM.IsEdited)
                 {
