@@ -253,7 +253,7 @@ namespace PrideTo.IPRecord.StandInServer
             PlateCamsChanged(before);
         });
         public Task<List<IPR_PlateItem>> GetPlateList(IPR_AuthID a, IPR_GetPlateListParam p, CT c) => Do(a, () => _plates
-            .Where(x => (string.IsNullOrEmpty(p.Camid) || x.Camid == p.Camid) && (!Set(p.FromTime) || x.Time >= p.FromTime) && (!Set(p.ToTime) || x.Time <= p.ToTime)
+            .Where(x => (string.IsNullOrEmpty(p.Camid) || p.Camid.Split(',').Contains(x.Camid)) && (!Set(p.FromTime) || x.Time >= p.FromTime) && (!Set(p.ToTime) || x.Time <= p.ToTime)
                 && (!Set(p.Period) || x.Time >= DateTime.Now.Ticks - p.Period) && (string.IsNullOrEmpty(p.Plate) || x.Plate.Contains(p.Plate, StringComparison.OrdinalIgnoreCase))
                 && (p.IsLoadNotAuthentic || x.IsAuthentic))
             .OrderByDescending(x => x.Time).Take(p.Limit > 0 ? p.Limit : int.MaxValue)
@@ -329,7 +329,13 @@ namespace PrideTo.IPRecord.StandInServer
         public Task<List<IPR_ExecutingDeviceBase>> GetExecutingDeviceList(IPR_AuthID a, CT c) => Do(a, () => _execDevices.Values.Select(Copy).ToList());
         // No executing device answers on a COM port or over GSM here.
         public Task<List<IPR_ExecutingDeviceBase>> SearchExecutingDevices(IPR_AuthID a, IPR_SearchExecutingDeviceParam p, CT c) => Do(a, () => new List<IPR_ExecutingDeviceBase>());
-        public Task AddExecutingDevice(IPR_AuthID a, IPR_ExecutingDeviceBase d, CT c) => Add(a, _execDevices, d, x => new() { Type = EV_SERV_EXECUTING_DEVICE_LIST_CHANGED });
+        // The client sends the connection parameters; the server adds the device data: a Laurent board with its 4 relays, a COM port by its location.
+        public Task AddExecutingDevice(IPR_AuthID a, IPR_ExecutingDeviceBase d, CT c) => Add(a, _execDevices, d, x => new() { Type = EV_SERV_EXECUTING_DEVICE_LIST_CHANGED }, x =>
+        {
+            if (x.Network != null) { x.Network.Info ??= new() { Model = x.Network.Model.ToString() }; x.Options ??= new() { Rele = new() { ReleCount = 4 } }; }
+            if (x.Comport != null) x.Comport.Info ??= new() { PortName = x.Comport.Param?.SystemLocation };
+            x.Name ??= x.Network?.Param?.IpAddress ?? x.Comport?.Param?.SystemLocation;
+        });
         public Task ChangeExecutingDevice(IPR_AuthID a, IPR_ExecutingDeviceBase d, CT c) => Change(a, _execDevices, d, "Исполнительное устройство", x => new() { Type = EV_SERV_EXECUTING_DEVICE_CHANGE, ExecutingDevice = x });
         public Task RemoveExecutingDevice(IPR_AuthID a, string id, CT c) => Remove(a, _execDevices, id, "Исполнительное устройство", new() { Type = EV_SERV_EXECUTING_DEVICE_LIST_CHANGED });
 
@@ -351,7 +357,8 @@ namespace PrideTo.IPRecord.StandInServer
                     Journal(ED_RELE_SWICH, $"Переключены реле \"{x.Name}\": устройство {Find(_execDevices, r?.DeviceId, "Исполнительное устройство").Name}, {string.Join(", ", (r.StateList ?? new()).Select(s => $"{s.Number}: {s.State}"))}");
                     break;
                 case IPR_ExecutingActionType.SET_CAM_PICTURE:
-                    Journal(SJET_CAM_PICTURE, $"Снимок камеры {Find(_cams, x.GetCamPicture?.Camid, "Камера").Param.Prop.Name} (\"{x.Name}\")");
+                    foreach (var id in (x.GetCamPicture?.Camid ?? "").Split(','))
+                        Journal(SJET_CAM_PICTURE, $"Снимок камеры {Find(_cams, id, "Камера").Param.Prop.Name} (\"{x.Name}\")");
                     break;
                 default:
                     throw Err($"Стенд-сервер не выполняет действия типа {x?.Type}", Warning);
