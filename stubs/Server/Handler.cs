@@ -64,7 +64,7 @@ namespace PrideTo.IPRecord.StandInServer
 
         public Task<IPR_ESD_PartOptions> ExportServerData(IPR_AuthID a, IPR_ESD_Param p, CT c) => Do(a, () =>
         {
-            bool In(long t) => (!Set(p.TimeFrom) || t >= p.TimeFrom) && (!Set(p.TimeTo) || t <= p.TimeTo);
+            bool In(long t) => (!Set(p.TimeFrom) || t >= p.TimeFrom) && (!Set(p.TimeTo) || t < p.TimeTo + TimeSpan.TicksPerDay); // dates are whole days, as the client takes its own logs
             var files = new (bool On, string Name, IEnumerable<object> Items)[]
             {
                 (p.Configs?.Server == true, "config/server.txt", [_name, _logLevel, _pdo, _storing, _http, _apiCheck, _webmoika, Strip(_moyamoika, x => x.__isset.password = false)]),
