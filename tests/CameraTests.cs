@@ -37,7 +37,7 @@ namespace Tests
             Assert.False(Get(s => s.StatusDevice(id)).IsRecord);
             var archive = Manager.CreateNewSession();
             archive.InitOpen();
-            Assert.Empty(archive.ArchiveSearch(new IPR_ArchiveSearchParam { Id = id, FromTime = DateTime.Today.Ticks, ToTime = DateTime.Now.Ticks, Archive_viewer_id = Guid.NewGuid().ToString() }));
+            Assert.Single(archive.ArchiveSearch(new IPR_ArchiveSearchParam { Id = id, FromTime = DateTime.Today.Ticks, ToTime = DateTime.Now.Ticks, Archive_viewer_id = Guid.NewGuid().ToString() }));
             archive.Close();
 
             Run(s => s.RemoveDevice(new IPR_RemoveDeviceParam { CamID = id, IsRemoveRecognizedNumbers = true }));
