@@ -51,9 +51,9 @@ namespace PrideTo.IPRecord.Main.Controls.ServerJournal
 
         protected virtual void OnIntItemsListChanged(DependencyPropertyChangedEventArgs e)
         {
-            // The next button is shown only when the list holds more than one alarm (camera picture)
+            // The next button is shown only when the list holds more than one camera-picture
             // event, although the buttons step through every item in the list.
-            this.IsShowNextButton = this._isFewSJET_CAM_PICTURE = this.IntItemsList != null && this.IntItemsList.Where(ev => ev.Type == IPRecordTypes.IPR_ServerJournalEventType.IPR_SJET_ALARM).Count() > 1;
+            this.IsShowNextButton = this._isFewSJET_CAM_PICTURE = this.IntItemsList != null && this.IntItemsList.Where(ev => ev.Type == IPRecordTypes.IPR_ServerJournalEventType.SJET_CAM_PICTURE).Count() > 1;
         }
         
         public static readonly DependencyProperty IsShowPrewButtonProperty = DependencyProperty.Register(
