@@ -1,3 +1,4 @@
+// COM declarations of the DirectShow filters the player creates; IPR_ArchiveView_Filter (below) is a stand-in declaration.
 using System.Runtime.InteropServices;
 
 namespace PrideTo.IPRecord.Main.DShow
