@@ -1,6 +1,7 @@
 // Synchronous client layer: one session (connection) to the server over the generated IPR_Service client.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
@@ -76,9 +77,13 @@ namespace PrideTo.IPRecord.IPRThrift
             lock (_lock)
             {
                 bool opened = _transport == null || !_transport.IsOpen;
-                InitOpen();
+                // The generated client resumes on the caller's context: waited for on a UI thread,
+                // it would block that thread for good, so the calls run without one.
+                var context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
                 try
                 {
+                    InitOpen();
                     action();
                 }
                 catch (Exception ex) when (!(ex is IPR_Exception))
@@ -90,6 +95,7 @@ namespace PrideTo.IPRecord.IPRThrift
                 {
                     if (opened)
                         Close();
+                    SynchronizationContext.SetSynchronizationContext(context);
                 }
             }
         }

@@ -75,6 +75,26 @@ namespace Tests
             Assert.Equal(2, Accepted);
         }
 
+        // A UI thread's context runs posted work only when the thread is free, never while it waits on a call.
+        private sealed class BlockedUiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
+        }
+
+        [Fact]
+        public void ExecuteOnAUiThreadDoesNotWaitOnItsOwnContext()
+        {
+            var manager = new ThriftServiceManager(); // its own, so that a blocked call holds no lock the other tests wait on
+            manager.InitSessionParam("127.0.0.1", _server.GetPort());
+            var ui = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedUiContext());
+                manager.ChiefService.Execute(() => SignIn(manager.ChiefService));
+            }) { IsBackground = true };
+            ui.Start();
+            Assert.True(ui.Join(TimeSpan.FromSeconds(10)));
+        }
+
         [Fact]
         public async Task ExecuteOnABrokenConnectionClosesItAndTheNextExecuteReconnects()
         {
