@@ -28,16 +28,22 @@ namespace PrideTo.IPRecord.Main
 
             var mainVM = new MainViewModel();
             Exit += mainVM.ExitEventHandler;
+            Exit += (s, a) => mainVM.Dispose();
 
-            for (int id = 1; id <= System.Windows.Forms.Screen.AllScreens.Length; id++)
+            // The windows come after what the MainViewModel constructor queued on the dispatcher
+            // (the plate lists they bind).
+            Dispatcher.BeginInvoke(new Action(() =>
             {
-                var gvm = new GeneralViewModel(mainVM, id);
-                mainVM.GeneralViewModelList.Add(gvm);
-                gvm.LoadConfig();
-            }
+                for (int id = 1; id <= System.Windows.Forms.Screen.AllScreens.Length; id++)
+                {
+                    var gvm = new GeneralViewModel(mainVM, id);
+                    mainVM.GeneralViewModelList.Add(gvm);
+                    gvm.LoadConfig();
+                }
 
-            mainVM.GeneralViewModelList[0].IsEnabled = true;
-            mainVM.GeneralViewModelList[0].IsShow = true;
+                mainVM.GeneralViewModelList[0].IsEnabled = true;
+                mainVM.GeneralViewModelList[0].IsShow = true;
+            }));
         }
 
         private bool _isSelectionSync;

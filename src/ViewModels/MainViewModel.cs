@@ -1959,6 +1959,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
             Log.Info("Загрузка конфигурации");
             DeserializeMainFromXML();
             Log.IsDebug = MainConfig.IsDebugLog;
+            JournalList.IsForceNotShowToast = MainConfig.ShowToastConfig.IsForceNotShowAll;
 
             DeserializeMainAlertWindowFromXML();
 

@@ -207,6 +207,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 {
                     _triggerGeneralToAdd = value;
                     OnPropertyChanged(nameof(TriggerGeneralToAdd));
+                    OnPropertyChanged(nameof(TriggerGeneralList));
                 }
             }
         }

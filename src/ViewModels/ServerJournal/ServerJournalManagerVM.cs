@@ -337,10 +337,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.ServerJournal
 
     public void UpdateServerList()
     {
-      // The list is replaced only when more servers are connected than were last stored. A drop in
-      // the count keeps the old list, and Search skips servers that are no longer connected.
+      // The list is replaced whenever the connected servers differ from those last stored.
       List<ServerClientVM> tempServerList = MainVM.ServerClientListOnlyConnected.OfType<ServerClientVM>().ToList();
-      if (ServerList.Count < tempServerList.Count)
+      if (!ServerList.SequenceEqual(tempServerList))
       {
         ServerList = new ObservableCollection<ServerClientVM>(tempServerList);
       }
