@@ -1,5 +1,4 @@
 // The stand-in server's memory: its data, sessions with their event queues, journal, log and helpers.
-using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System.Text;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
@@ -43,7 +42,8 @@ namespace PrideTo.IPRecord.StandInServer
         readonly List<IPR_ServerJournalEvent> _journal = new();
         int _nextNumId = 1;
         long _lastEventId;
-        static readonly byte[] Png = BlankPng();
+        // A 16x16 black greyscale PNG.
+        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAAAAAA6mKC9AAAADUlEQVR42mNgGAXIAAABEAABf80DtQAAAABJRU5ErkJggg==");
 
         public Handler()
         {
@@ -140,27 +140,5 @@ namespace PrideTo.IPRecord.StandInServer
             s.Usedspace = 0;
             s.Isactive = s.Isenabled && s.Freespace > 0;
         }
-
-        /// <summary>A 16x16 black greyscale PNG.</summary>
-        static byte[] BlankPng()
-        {
-            var png = new MemoryStream();
-            png.Write([137, 80, 78, 71, 13, 10, 26, 10]);
-            void Chunk(string type, byte[] data)
-            {
-                byte[] body = [.. Encoding.ASCII.GetBytes(type), .. data];
-                uint crc = 0xFFFFFFFF;
-                foreach (var b in body) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1)); }
-                png.Write(BE(data.Length)); png.Write(body); png.Write(BE((int)~crc));
-            }
-            Chunk("IHDR", [.. BE(16), .. BE(16), 8, 0, 0, 0, 0]);
-            var z = new MemoryStream();
-            using (var zs = new ZLibStream(z, CompressionLevel.Optimal)) zs.Write(new byte[16 * 17]);
-            Chunk("IDAT", z.ToArray());
-            Chunk("IEND", []);
-            return png.ToArray();
-        }
-
-        static byte[] BE(int v) => [(byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v];
     }
 }
