@@ -10,7 +10,7 @@ namespace PrideTo.IPRecord.StandInServer
 {
     public partial class Handler
     {
-        class Session { public string Login; public long Since = DateTime.Now.Ticks; public List<IPR_EventResult> Events = new(); public List<(string Name, byte[] Data)> Export; }
+        class Session { public string Login; public List<IPR_EventResult> Events = new(); public List<(string Name, byte[] Data)> Export; }
         class Cam { public IPR_DeviceInfo Info; public IPR_DeviceParam Param; public IPR_CamState State = new() { IsRecord = false, IsMotionDetection = false, IsSchedule = false }; public List<IPR_ArchiveRecord> Records = new(); }
 
         readonly object _lock = new();
