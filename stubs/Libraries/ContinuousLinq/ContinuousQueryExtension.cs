@@ -8,11 +8,11 @@ namespace ContinuousLinq
 {
     public static class ContinuousQueryExtension
     {
-        // Follows the source collection, each of its items and each selected collection.
+        // Follows the source collection and each selected collection.
         public static ReadOnlyContinuousCollection<TResult> SelectMany<TSource, TResult>(this ObservableCollection<TSource> source, Func<TSource, IEnumerable<TResult>> manySelector)
         {
             return new ReadOnlyContinuousCollection<TResult>(() => Enumerable.SelectMany(source, manySelector),
-                () => new object[] { source }.Concat(source.Cast<object>()).Concat(source.Select(manySelector)));
+                () => new object[] { source }.Concat(source.Select(manySelector)));
         }
     }
 }

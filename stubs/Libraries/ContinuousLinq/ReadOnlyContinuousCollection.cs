@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Linq;
 
 namespace ContinuousLinq
@@ -12,9 +11,9 @@ namespace ContinuousLinq
     {
         readonly Func<IEnumerable<T>> _query;
         readonly Func<IEnumerable<object>> _sources;
-        readonly List<object> _watched = new List<object>();
+        readonly List<INotifyCollectionChanged> _watched = new List<INotifyCollectionChanged>();
 
-        // query gives the result; sources gives the collections and items whose changes recompute it.
+        // query gives the result; sources gives the collections whose changes recompute it.
         internal ReadOnlyContinuousCollection(Func<IEnumerable<T>> query, Func<IEnumerable<object>> sources) : base(new ObservableCollection<T>())
         {
             _query = query;
@@ -24,23 +23,16 @@ namespace ContinuousLinq
 
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Recompute();
 
-        void OnPropertyChanged(object sender, PropertyChangedEventArgs e) => Recompute();
-
         // Watches the sources anew (weakly, so a dropped result is not kept alive) and brings Items to the new result
         // with single inserts, moves and removes.
         void Recompute()
         {
-            foreach (var o in _watched)
-            {
-                if (o is INotifyCollectionChanged c) CollectionChangedEventManager.RemoveHandler(c, OnCollectionChanged);
-                if (o is INotifyPropertyChanged p) PropertyChangedEventManager.RemoveHandler(p, OnPropertyChanged, "");
-            }
+            foreach (var c in _watched) CollectionChangedEventManager.RemoveHandler(c, OnCollectionChanged);
             _watched.Clear();
-            foreach (var o in _sources().Where(o => o != null))
+            foreach (var c in _sources().OfType<INotifyCollectionChanged>())
             {
-                if (o is INotifyCollectionChanged c) CollectionChangedEventManager.AddHandler(c, OnCollectionChanged);
-                if (o is INotifyPropertyChanged p) PropertyChangedEventManager.AddHandler(p, OnPropertyChanged, "");
-                _watched.Add(o);
+                CollectionChangedEventManager.AddHandler(c, OnCollectionChanged);
+                _watched.Add(c);
             }
             var items = (ObservableCollection<T>)Items;
             var result = _query().ToList();
