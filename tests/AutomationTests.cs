@@ -13,10 +13,10 @@ namespace Tests
         public void GateTriggerAddedOpensTheGateAndIsRemoved()
         {
             OnNewSession(s => s.AddExecutingDevice(new IPR_ExecutingDeviceBase { Name = "Шлагбаум", Type = IPR_ExecutingDeviceType.Network, IsEnabled = true,
-                Network = new IPR_NetworkDevice { Model = IPR_EDNetworkModel.Laurent, Param = new IPR_NetworkDeviceParam { IpAddress = "10.0.0.9", Port = 80, Login = "l", Password = "p" } } }));
+                Network = new IPR_NetworkDevice { Model = IPR_EDNetworkModel.Laurent, Param = new IPR_NetworkDeviceParam { IpAddress = "gate-board", Port = 80, Login = "l", Password = "p" } } }));
             ServerEvent(IPR_ServerEventType.EV_SERV_EXECUTING_DEVICE_LIST_CHANGED);
             var device = Get(s => s.GetExecutingDeviceList()).Single().Id;
-            var camera = AddCamera("rtsp://10.0.0.7/");
+            var camera = AddCamera("rtsp://camera-7/");
             var action = new IPR_ExecutingAction { Id = Guid.NewGuid().ToString(), Name = "Открыть", Type = IPR_ExecutingActionType.GateOpen, IsEnabled = true,
                 GateOpenStruct = new IPR_EAT_GateOpenStruct { DeviceId = device, OpenRele = 1, MsOpenDuration = 500, InputOpen = 0, IsTraceInputOpen = false } };
             var condition = new IPR_ExecutingCondition { Id = Guid.NewGuid().ToString(), Name = "Номер", Type = IPR_ExecutingConditionType.PlateRecognized, IsEnabled = true,
@@ -34,7 +34,7 @@ namespace Tests
             OnNewSession(s => s.ChangeExecutingDevice(new IPR_ExecutingDeviceBase { Id = device, Type = IPR_ExecutingDeviceType.Network, IsEnabled = false }));
             OnNewSession(s => s.ChangeExecutingTrigger(new IPR_ExecutingTrigger { Id = trigger.Id, IsEnabled = false }));
             var (d, t) = (Get(s => s.GetExecutingDeviceList()).Single(), Get(s => s.GetExecutingTriggerList()).Single());
-            Assert.Equal(("Шлагбаум", false, "10.0.0.9", "Въезд", false), (d.Name, d.IsEnabled, d.Network.Param.IpAddress, t.Name, t.IsEnabled));
+            Assert.Equal(("Шлагбаум", false, "gate-board", "Въезд", false), (d.Name, d.IsEnabled, d.Network.Param.IpAddress, t.Name, t.IsEnabled));
 
             OnNewSession(s => { s.RemoveExecutingTrigger(trigger.Id); s.RemoveExecutingCondition(condition.Id); s.RemoveExecutingAction(action.Id); });
             Run(s => s.RemoveExecutingDevice(device));

@@ -15,7 +15,7 @@ namespace Tests
         {
             Run(s => s.SearchDevices());
             Assert.Empty(Get(s => s.GetFindedDevices()));
-            var id = AddCamera("rtsp://10.0.0.5/main");
+            var id = AddCamera("rtsp://camera-5/main");
             ServerEvent(IPR_ServerEventType.EV_SERV_DEVICE_LIST_CHANGED);
             Assert.Contains(Get(s => s.ListDevices()), d => d.Id == id);
 
@@ -24,7 +24,7 @@ namespace Tests
             Run(s => s.ChangeParam(id, new IPR_DeviceParam { Platedetect = new IPR_DevicePlateDetect { Rect = new IPR_Rect { X = 0.1, Y = 0.2, Width = 0.5, Height = 0.4 } } }));
             Run(s => s.ChangeParam(id, new IPR_DeviceParam { Prop = new IPR_DeviceProperties { Isenabled = false } }));
             var p = Get(s => s.GetParam(id));
-            Assert.Equal(("Въезд", IPR_DeviceRecordMode.SCHEDULE_MODE, false, "rtsp://10.0.0.5/main", 0.5), (p.Prop.Name, p.Prop.Recordmode, p.Prop.Isenabled, p.Conn.Connectstr, p.Platedetect.Rect.Width));
+            Assert.Equal(("Въезд", IPR_DeviceRecordMode.SCHEDULE_MODE, false, "rtsp://camera-5/main", 0.5), (p.Prop.Name, p.Prop.Recordmode, p.Prop.Isenabled, p.Conn.Connectstr, p.Platedetect.Rect.Width));
             var changed = Events().Last(e => e.Deviceevent?.Type == IPR_DeviceEventType.EV_DEVICE_CHANGED).Deviceevent;
             Assert.Equal((id, "Въезд", 0.5), (changed.Id, changed.Devparam.Prop.Name, changed.Devparam.Platedetect.Rect.Width));
 
@@ -49,7 +49,7 @@ namespace Tests
         {
             var serverId = new Guid(Get(s => s.GetServerInfo()).Id);
             var template = new GridTemplate { DisplayName = "Вид 1" };
-            template.ItemList.Add(new GridTemplateItem { Server_ID = serverId, Device_ID = AddCamera("rtsp://10.0.0.6/"), Size = 2, ZoomLevel = 1.5 });
+            template.ItemList.Add(new GridTemplateItem { Server_ID = serverId, Device_ID = AddCamera("rtsp://camera-6/"), Size = 2, ZoomLevel = 1.5 });
             var xml = new XmlSerializer(typeof(List<GridTemplate>));
             var file = new StringWriter();
             xml.Serialize(file, new List<GridTemplate> { template });

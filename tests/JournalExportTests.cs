@@ -10,7 +10,7 @@ namespace Tests
         [Fact]
         public void JournalEventIsFoundInItsPeriodWithItsPicture()
         {
-            var camera = AddCamera("rtsp://10.0.0.10/");
+            var camera = AddCamera("rtsp://camera-10/");
             Run(s => s.ExecuteAction(new IPR_ExecutingAction { Name = "Снимок", Type = IPR_ExecutingActionType.SET_CAM_PICTURE, GetCamPicture = new IPR_EAT_GetCamPicture { Camid = camera } }));
             IPR_ServerJournalSearchParams Period(int fromHours, int toHours) => new IPR_ServerJournalSearchParams { StartTime = DateTime.Now.AddHours(fromHours).Ticks,
                 FinishTime = DateTime.Now.AddHours(toHours).Ticks, TypeList = new List<IPR_ServerJournalEventType> { IPR_ServerJournalEventType.SJET_CAM_PICTURE } };

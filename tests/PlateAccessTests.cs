@@ -14,7 +14,7 @@ namespace Tests
         [Fact]
         public void PlateCameraIsListedWithItsBoxAndAnswersPlateRequests()
         {
-            var camera = AddCamera("rtsp://10.0.0.8/");
+            var camera = AddCamera("rtsp://camera-8/");
             Run(s => s.ChangeParam(camera, new IPR_DeviceParam { Platedetect = new IPR_DevicePlateDetect { IsEnable = true } }));
             Run(s => s.ChangeParam(camera, new IPR_DeviceParam { Platedetect = new IPR_DevicePlateDetect { BoxNumber = 3 } }));
             PlateEvent(MS_ServerEventType.EV_MS_PLATE_CAM_ADDED);
