@@ -1,4 +1,4 @@
-// Stand-in for Xceed.Wpf.Toolkit.DropDownButton: a toggle button that shows DropDownContent in a popup and raises Opened and Closed.
+// Stand-in for Xceed.Wpf.Toolkit.DropDownButton: a toggle button that shows DropDownContent in a popup and raises Opened.
 using System.Windows;
 using System.Windows.Controls.Primitives;
 
@@ -12,7 +12,6 @@ namespace Xceed.Wpf.Toolkit
             new PropertyMetadata(null, (d, e) => ((DropDownButton)d)._popup.Child = e.NewValue as UIElement));
 
         public static readonly RoutedEvent OpenedEvent = EventManager.RegisterRoutedEvent("Opened", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DropDownButton));
-        public static readonly RoutedEvent ClosedEvent = EventManager.RegisterRoutedEvent("Closed", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DropDownButton));
 
         public object DropDownContent
         {
@@ -26,12 +25,6 @@ namespace Xceed.Wpf.Toolkit
             remove { RemoveHandler(OpenedEvent, value); }
         }
 
-        public event RoutedEventHandler Closed
-        {
-            add { AddHandler(ClosedEvent, value); }
-            remove { RemoveHandler(ClosedEvent, value); }
-        }
-
         public DropDownButton()
         {
             _popup.PlacementTarget = this;
@@ -41,7 +34,6 @@ namespace Xceed.Wpf.Toolkit
             {
                 IsChecked = false;
                 IsHitTestVisible = true;
-                RaiseEvent(new RoutedEventArgs(ClosedEvent, this));
             };
         }
 
