@@ -1,4 +1,4 @@
-// COM declarations of the DirectShow filters the player creates; IPR_ArchiveView_Filter (below) is a stand-in declaration.
+// COM declarations of the DirectShow filters the player creates; IPR_ArchiveView_Filter is a stand-in declaration.
 using System.Runtime.InteropServices;
 
 namespace PrideTo.IPRecord.Main.DShow
@@ -18,15 +18,9 @@ namespace PrideTo.IPRecord.Main.DShow
     [Guid("5FD85181-E542-4E52-8D9D-5D613C30131B")]
     public class GDCLmp4mux {
     }
-}
 
-namespace PrideTo.IPRecord.Main.DShow
-{
     /// <summary>
-    /// Stand-in declaration of the server's archive/live source filter (a device-side DirectShow
-    /// filter installed with the server's tools). Its real class ID is not among these files, so this
-    /// ID is the project's own: where that filter is missing, creating it fails and the player reports
-    /// that the source filter could not be created.
+    /// The server's archive/live source filter; its class ID is not in these files, so this one is the project's own.
     /// </summary>
     [ComImport]
     [Guid("05D3B633-E796-4E2F-AFC7-090135902DE5")]

@@ -8,9 +8,8 @@ using System.Windows.Media.Animation;
 namespace PrideTo.IPRecord.Main.Controls.GridTemplate
 {
     /// <summary>
-    /// Panel whose subclasses place children with AnimatedArrange in ArrangeOverride; the base arrange then puts each
-    /// child in its rectangle and slides it there from where it was shown, over Duration (zero: at once). A child given
-    /// no rectangle in a pass is arranged empty, so it is not shown.
+    /// Subclasses give rectangles with AnimatedArrange; the base arrange slides each child there over Duration and hides
+    /// a child given none.
     /// </summary>
     public abstract class AnimatedPanel : Panel
     {
