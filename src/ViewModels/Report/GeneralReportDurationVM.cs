@@ -23,17 +23,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
 
     public GeneralReportDurationVM(MainViewModel mainVM, string configFileName, EReportType type)
     {
-      if (mainVM == null)
-      {
-        Log.Error("Параметр mainVM == null");
-        throw new ArgumentNullException("mainVM");
-      }
-      MainVM = mainVM;
       DurationOfPresenceQueryFilter = new QueryFilterExtendedVM(mainVM, configFileName, type, this);
       SetCombinedReportPlateList(new List<PlateReportItem2VM>());
     }
 
-    public MainViewModel MainVM { get; private set; }
     public QueryFilterExtendedVM DurationOfPresenceQueryFilter { get; private set; }
     public ReportPlateListView CombinedReportPlateList { get { return _combinedReportPlateList; } }
 
