@@ -93,10 +93,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
     }
 
     /// <summary>
-    /// Builds the rows from the plates, oldest first. A plate's reading is offered to the open row of its number, which
-    /// keeps it, ignores it or closes; a closed row lets the reading open a new one. Numbers are compared without the
-    /// region when IsReportIgnoreRegion; the direction is the camera's when IsTwoCamOneGate, else the recognised one.
-    /// With IsReportIgnoreUnknown a reading of unknown direction never opens a row.
+    /// Builds the rows, oldest plate first: a reading goes to the open row of its number, or opens a new row once that
+    /// row closes.
     /// </summary>
     public void GenerateBoxReportPlateList(List<PlateItemVM> list)
     {
