@@ -26,13 +26,8 @@ namespace PrideTo.IPRecord.Main.Helpers
         public static LineSeparator GuessCsvSeparator(string line)
         {
             var counts = new[] { LineSeparator.Semicolon, LineSeparator.Comma, LineSeparator.Tab }
-                .Select(s => new { s, n = ParseLine(line, SeparatorChar(s)).Length - 1 }).OrderByDescending(c => c.n).First();
+                .Select(s => new { s, n = DictionaryOfLineSeparatorAndItsFunc[s](line).Length - 1 }).OrderByDescending(c => c.n).First();
             return counts.n > 0 ? counts.s : LineSeparator.Unknown;
-        }
-
-        private static char SeparatorChar(LineSeparator s)
-        {
-            return s == LineSeparator.Semicolon ? ';' : s == LineSeparator.Comma ? ',' : '\t';
         }
 
         /// <summary>
@@ -67,7 +62,7 @@ namespace PrideTo.IPRecord.Main.Helpers
         /// <summary>
         /// Splits at the separator outside double quotes; quotes around a field are removed and "" becomes ".
         /// </summary>
-        public static string[] ParseLine(string line, char separator)
+        private static string[] ParseLine(string line, char separator)
         {
             var fields = new List<string>();
             var field = new StringBuilder();
