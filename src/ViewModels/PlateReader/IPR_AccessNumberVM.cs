@@ -58,7 +58,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         /// current copy itself, so later changes to Number, TypeID and Description write into the
         /// caller's object.
         /// </summary>
-        public IPR_AccessNumberVM(IPR_AccessNumber accessNumber, PlateReaderVM parentPlateReader, bool isCheckUnique = true, Delegate1 func1 = null)
+        public IPR_AccessNumberVM(IPR_AccessNumber accessNumber, PlateReaderVM parentPlateReader, bool isCheckUnique, Delegate1 func1 = null)
         {
             // Checked before Load, which reads accessNumber.__isset and would otherwise fail with
             // a NullReferenceException.
