@@ -1,12 +1,9 @@
 using PrideTo.IPRecord.Main.ViewModels;
-using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Data;
 using PrideTo.IPRecord.Main.ViewModels.Other;
 using PrideTo.IPRecord.Main.Helpers;
 
@@ -144,26 +141,6 @@ namespace PrideTo.IPRecord.Main.Views
         private void HelpButton1_Click(object sender, RoutedEventArgs e)
         {
             ShowHttpHelpClass.ShowHome();
-        }
-    }
-
-    /// <summary>
-    /// Child nodes of a server in TreeServerList: its cameras, user groups, video and plate-reader items, following each list.
-    /// </summary>
-    public class ServerNodesConverter : ConverterBase
-    {
-        protected override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            var s = value as ServerClientVM;
-            if (s == null)
-                return null;
-            return new CompositeCollection
-            {
-                new CollectionContainer { Collection = s.CommonDeviceList },
-                new CollectionContainer { Collection = s.ServerUserGroupList },
-                new CollectionContainer { Collection = s.VideoSurveillanceTreeViewItemsList },
-                new CollectionContainer { Collection = s.PlateReaderTreeViewItemsList }
-            };
         }
     }
 }
