@@ -23,17 +23,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
 
     public GeneralReportDurationVM(MainViewModel mainVM, string configFileName, EReportType type)
     {
-      if (mainVM == null)
-      {
-        Log.Error("Параметр mainVM == null");
-        throw new ArgumentNullException("mainVM");
-      }
-      MainVM = mainVM;
       DurationOfPresenceQueryFilter = new QueryFilterExtendedVM(mainVM, configFileName, type, this);
       SetCombinedReportPlateList(new List<PlateReportItem2VM>());
     }
 
-    public MainViewModel MainVM { get; private set; }
     public QueryFilterExtendedVM DurationOfPresenceQueryFilter { get; private set; }
     public ReportPlateListView CombinedReportPlateList { get { return _combinedReportPlateList; } }
 
@@ -100,10 +93,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
     }
 
     /// <summary>
-    /// Builds the rows from the plates, oldest first. A plate's reading is offered to the open row of its number, which
-    /// keeps it, ignores it or closes; a closed row lets the reading open a new one. Numbers are compared without the
-    /// region when IsReportIgnoreRegion; the direction is the camera's when IsTwoCamOneGate, else the recognised one.
-    /// With IsReportIgnoreUnknown a reading of unknown direction never opens a row.
+    /// Builds the rows, oldest plate first: a reading goes to the open row of its number, or opens a new row once that
+    /// row closes.
     /// </summary>
     public void GenerateBoxReportPlateList(List<PlateItemVM> list)
     {
