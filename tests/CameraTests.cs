@@ -1,5 +1,6 @@
 // Jobs 3, 4 and 10: cameras on the server and their archive, and a saved live-view template whose camera answers the live picture loop.
 using System.Xml.Serialization;
+using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Models;
@@ -24,7 +25,7 @@ namespace Tests
             Run(s => s.ChangeParam(id, new IPR_DeviceParam { Platedetect = new IPR_DevicePlateDetect { Rect = new IPR_Rect { X = 0.1, Y = 0.2, Width = 0.5, Height = 0.4 } } }));
             Run(s => s.ChangeParam(id, new IPR_DeviceParam { Prop = new IPR_DeviceProperties { Isenabled = false } }));
             var p = Get(s => s.GetParam(id));
-            Assert.Equal(("Въезд", IPR_DeviceRecordMode.SCHEDULE_MODE, false, "rtsp://camera-5/main", 0.5), (p.Prop.Name, p.Prop.Recordmode, p.Prop.Isenabled, p.Conn.Connectstr, p.Platedetect.Rect.Width));
+            Assert.Equal(("Въезд", IPR_DeviceRecordMode.SCHEDULE_MODE, false, "rtsp://camera-5/main", 0.5, 0.05), (p.Prop.Name, p.Prop.Recordmode, p.Prop.Isenabled, p.Conn.Connectstr, p.Platedetect.Rect.Width, p.Platedetect.MinPlateSize));
             var changed = Events().Last(e => e.Deviceevent?.Type == IPR_DeviceEventType.EV_DEVICE_CHANGED).Deviceevent;
             Assert.Equal((id, "Въезд", 0.5), (changed.Id, changed.Devparam.Prop.Name, changed.Devparam.Platedetect.Rect.Width));
 
@@ -41,6 +42,7 @@ namespace Tests
 
             Run(s => s.RemoveDevice(new IPR_RemoveDeviceParam { CamID = id, IsRemoveRecognizedNumbers = true }));
             Assert.Empty(Get(s => s.ListDevices()));
+            Assert.Throws<IPR_Exception>(() => Run(s => s.StatusDevice(id)));
         }
 
         // GridTemplateListMy saves List<GridTemplate>; GetLivePictureProcess asks for frame 0 of each tile's camera on its own session.

@@ -1,4 +1,5 @@
 // Jobs 15 and 17: the server journal searched by period with an event's picture, and the server's data exported part by part.
+using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using Xunit;
 
@@ -20,6 +21,7 @@ namespace Tests
             Assert.Empty(Get(s => s.ServerJournalEventsList(Period(1, 2))));
             var picture = Get(s => s.GetJournalCamPicture(new IPR_GetJournalCamPictureParam { IdEvent = ev.IdEvent })).Picture;
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, picture.Take(4));
+            Assert.Throws<IPR_Exception>(() => Run(s => s.GetJournalCamPicture(new IPR_GetJournalCamPictureParam { IdEvent = ev.IdEvent + 1 })));
         }
 
         // ExportServerDataVM.GetServerData: ExportServerData, then GetExportServerDataPart from FirstPart along NextPart until COMPLETE, one file per name.
@@ -49,6 +51,9 @@ namespace Tests
             Assert.Equal((options.TotalFiles, options.TotalSize), (parts, files.Values.Sum(f => f.Length)));
             Assert.Equal(new[] { "base/journal.txt", "config/server.txt", "config/users.txt", "logs/server.log" }, files.Keys.Order());
             Assert.NotEqual(0, files["config/users.txt"].Length);
+
+            OnNewSession(s => s.ExportServerData(new IPR_ESD_Param()));
+            Assert.Equal(IPR_ESD_Status.ERROR, Get(s => s.GetExportServerDataPart(options.FirstPart)).Status);
         }
     }
 }

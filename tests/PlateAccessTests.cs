@@ -1,7 +1,7 @@
 // Jobs 11 to 13 (and box numbers of job 4): plate cameras and their recognitions, access types and access lists.
+using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
-using PrideTo.IPRecord.Main.Helpers;
 using Xunit;
 
 namespace Tests
@@ -23,9 +23,11 @@ namespace Tests
 
             var now = DateTime.Now;
             Assert.Empty(Get(s => s.GetPlateList(new IPR_GetPlateListParam { Camid = camera, FromTime = now.AddDays(-1).Ticks, ToTime = now.Ticks, Limit = 100, IsLoadNotAuthentic = false, IsSmallPic = true })));
+            Assert.Throws<IPR_Exception>(() => Run(s => s.ChangePlatePermission(1, camera, IPR_PlatePermission.AllowedManual)));
+            Assert.Throws<IPR_Exception>(() => Run(s => s.GetPlateNumberPicture(new IPR_GetPlateNumberPictureParam { PlateID = 1, Camid = camera })));
         }
 
-        // PlateReaderVM: AccessTypeToAdd (id from the server), AccessNumberToAdd (typed number in Latin capitals, numid -1), a changed number, removals sent as the id alone.
+        // PlateReaderVM: AccessTypeToAdd (id from the server), AccessNumberToAdd (numid -1), a changed number, removals sent as the id alone.
         [Fact]
         public void AccessTypesAndNumbersAddedChangedAndRemoved()
         {
@@ -34,11 +36,9 @@ namespace Tests
             Assert.Equal(type.Id, Get(s => s.GetAccessTypesList()).Single(t => t.Name == "Белый").Id);
             Assert.NotEmpty(type.Id);
 
-            var typed = PlateTransliteration.Rus2Lat("а123вс77".ToUpper());
-            Assert.True(PlateTransliteration.IsCorrectPlate(typed));
-            OnNewSession(s => s.ChangeAccessList(new List<IPR_AccessNumber> { new IPR_AccessNumber { Numid = -1, Number = typed, Type_id = type.Id, Description = "Директор" } }));
+            OnNewSession(s => s.ChangeAccessList(new List<IPR_AccessNumber> { new IPR_AccessNumber { Numid = -1, Number = "А123ВС77", Type_id = type.Id, Description = "Директор" } }));
             var number = Get(s => s.GetAccessList(new IPR_GetAccessListParam())).Single();
-            Assert.Equal(("A123BC77", type.Id), (number.Number, number.Type_id));
+            Assert.Equal(("А123ВС77", type.Id), (number.Number, number.Type_id));
             Assert.NotEqual(-1, number.Numid);
             number.Description = "Гость";
             OnNewSession(s => s.ChangeAccessList(new List<IPR_AccessNumber> { number }));

@@ -1,4 +1,4 @@
-// Jobs 1, 2, 7 and 9: the server list in the config file, finding, signing in to and renaming a server, users and groups, licence.
+// Jobs 1, 2, 7 and 9: the server list in the config file, finding, signing in to and renaming a server, users and groups, licence; refusals.
 using System.Xml.Serialization;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
@@ -88,6 +88,18 @@ namespace Tests
             OnNewSession(s => code = s.GetHWCode(new IPR_LicenceActivationParams { Fio = "Иванов", Organization = "ООО", Phone = "1", SerialList = new List<string>() }));
             Assert.NotEmpty(code);
             Assert.NotEmpty(Assert.Throws<IPR_Exception>(() => OnNewSession(s => s.GenerateLicenceFile(code))).Mymessage);
+        }
+
+        // Every job's error handling: refusals come as IPR_Exception with the server's message and level, and the session goes on.
+        [Fact]
+        public void RefusalsComeAsIPR_ExceptionWithMessageAndLevel()
+        {
+            var unknown = Assert.Throws<IPR_Exception>(() => SignIn("nobody", Hash("admin")));
+            var unhashed = Assert.Throws<IPR_Exception>(() => SignIn("admin", "admin"));
+            var missing = Assert.Throws<IPR_Exception>(() => Run(s => s.GetParam("no-such-camera")));
+            Assert.All(new[] { unknown, unhashed, missing }, e => Assert.NotEmpty(e.Mymessage));
+            Assert.Equal((IPR_ExeptionLevel.Warning, IPR_ExeptionLevel.Warning, IPR_ExeptionLevel.Error), (unknown.Level, unhashed.Level, missing.Level));
+            Run(s => s.Ping());
         }
     }
 }
