@@ -29,7 +29,9 @@ namespace PrideTo.IPRecord.Main.Commands
     }
 
     /// <summary>
-    /// Command that runs the given action with the command parameter; it can always execute.
+    /// Command that runs the given action with the command parameter; it can execute while the parameter is a T
+    /// (null only where T takes null). A control asks again whenever WPF suggests it, since it does not ask
+    /// when only its command parameter changes.
     /// </summary>
     public class DelegateCommand<T> : ICommand
     {
@@ -40,16 +42,21 @@ namespace PrideTo.IPRecord.Main.Commands
             _execute = execute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
-            return true;
+            return parameter is T || (parameter == null && default(T) == null);
         }
 
         public void Execute(object parameter)
         {
-            _execute((T)parameter);
+            if (CanExecute(parameter))
+                _execute((T)parameter);
         }
     }
 }

@@ -488,11 +488,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
             }
         }
         
-        /// <summary>
-        /// Device-level enablement reflects only the first flag; the second flag has no effect on
-        /// it.
-        /// </summary>
-        public bool IsEnabledOnServer { get { return this.IsEnabledFirstOnServer; } }
+        public bool IsEnabledOnServer { get { return this.IsEnabledFirstOnServer || this.IsEnabledSecondOnServer; } }
         public bool IsEnabledFirstOnServer
         {
             get { return _deviceBase.IsEnabledFirstOnServer; }
@@ -513,8 +509,6 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 if (value == _deviceBase.IsEnabledSecondOnServer) return;
 
                 _deviceBase.IsEnabledSecondOnServer = value;
-                // IsEnabledOnServer mirrors only the first flag, yet it is still notified here so
-                // bindings on it refresh.
                 _isIsEnabledSecondOnServerEdited = (IsEnabledSecondOnServer != NewIsEnabledSecondOnServer); 
                 OnPropertyChanged("IsEnabledSecondOnServer");
                 OnPropertyChanged("IsEnabledOnServer");

@@ -113,8 +113,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
             ItemListBase.Move(currentindex, 0);
 
-            // The count includes the item just enlarged, hence the minus one.
-            if (GetCountBigElement() - 1 > GetMaxCountBigElement())
+            // The count includes the item just enlarged; past the limit the tile it displaced goes back.
+            if (GetCountBigElement() > GetMaxCountBigElement())
             {
                 ItemListBase.Move(1, currentindex);
             }
@@ -170,8 +170,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
                 }
                 // Moves the first tile to the slot right after the other big tiles, e.g. with
-                // three big tiles it goes to index 3.
-                ItemListBase.Move(currindex, GetCountBigElement());
+                // three big tiles it goes to index 2.
+                ItemListBase.Move(currindex, GetCountBigElement() - 1);
 
             }
             else

@@ -198,14 +198,13 @@ namespace PrideTo.IPRecord.Main.ViewModels
                     //MEDIA_SERVER_LOGOUT
                     case IPR_ServerEventType.EV_MEDIA_SERVER_LOGOUT:
                         {
-                            // The journal entry is written, but the loop below does nothing to the
-                            // devices.
                             JournalList.Warning("Останавливаем просмотр с медиасервера на сервере " + DisplayName + ".", true);
                             DeviceList.Lock();
                             try
                             {
                                 foreach (var vm in DeviceList)
                                 {
+                                    vm.Close();
                                 }
                             }
                             finally

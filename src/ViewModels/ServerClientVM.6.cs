@@ -492,7 +492,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                     }
 
                     //убираем из списка найденных номеров камеры, если она уже не существует
-                    foreach (string id in ServerClient.DevicesWithShowedPlateRect.Except(idListGetFromServer))
+                    foreach (string id in ServerClient.DevicesWithShowedPlateRect.Except(idListGetFromServer).ToList())
                     {
                         RemoveDeviceWithShowedPlateRect(id);
                     }

@@ -95,10 +95,18 @@ namespace PrideTo.IPRecord.Main.ViewModels
         /// </summary>
         public ServerClientVM Server { get { return _server; } }
 
+        // Raised, since the settings tree shows a placeholder by its drive until a real storage replaces it.
+        private bool _isFake;
         public bool IsFake
         {
-            get;
-            set;
+            get { return _isFake; }
+            set
+            {
+                if (_isFake == value)
+                    return;
+                _isFake = value;
+                OnPropertyChanged("IsFake");
+            }
         }
 
         /// <summary>

@@ -55,5 +55,10 @@ namespace PrideTo.IPRecord.Main.Controls.Device
             Result = MessageBoxResult.OK;
             Close();
         }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

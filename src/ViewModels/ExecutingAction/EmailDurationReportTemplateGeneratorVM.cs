@@ -43,12 +43,13 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingAction {
 
             UpdateDevices();
 
-            // These defaults are assigned after Load. For server-created content they overwrite
-            // whatever Load read for IsIgnoreRegion, and for MinDuration and MaxDuration when
-            // those were present. Each assignment also regenerates the content.
-            IsIgnoreRegion = true;
-            MinDuration = TimeSpan.FromMinutes(20);
-            MaxDuration = TimeSpan.FromHours(1);
+            // Defaults for new content only; server-created content keeps what Load read. Each
+            // assignment also regenerates the content.
+            if (!IsServerCreated) {
+                IsIgnoreRegion = true;
+                MinDuration = TimeSpan.FromMinutes(20);
+                MaxDuration = TimeSpan.FromHours(1);
+            }
         }
 
         private ServerClientVM _server;

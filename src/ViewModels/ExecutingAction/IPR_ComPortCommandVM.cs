@@ -246,13 +246,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingAction
             return cp;
         }
 
-        /// <summary>
-        /// NewDataString is not reset here, so the edit box can keep showing the abandoned text
-        /// while NewData is reverted.
-        /// </summary>
         public override void CancelToCurrent()
         {
             NewType = Type;
+            NewDataString = DataString;
 
             if (Data != null)
                 NewData = Data.ToArray();

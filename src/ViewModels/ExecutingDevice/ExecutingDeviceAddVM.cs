@@ -93,7 +93,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingDevice
             }
         }
         /// <summary>
-        /// Changing the type also changes IsNetwork, IsComPort and Model, so all three are raised
+        /// Changing the type also changes IsNetwork, IsComPort, IsReadyToConnect and Model, so all four are raised
         /// with it.
         /// </summary>
         public IPR_ExecutingDeviceType Type
@@ -108,7 +108,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingDevice
                 OnPropertyChanged("Type");
                 OnPropertyChanged("IsNetwork");
                 OnPropertyChanged("IsComPort");
-                // IsReadyToConnect also depends on Type, but it is not raised here.
+                OnPropertyChanged("IsReadyToConnect");
                 OnPropertyChanged("Model");
             }
         }

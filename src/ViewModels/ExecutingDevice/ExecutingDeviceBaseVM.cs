@@ -394,8 +394,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingDevice
         {
             try
             {
-                // Removal is gated by EXECUTING_REACTION_CONFIG.
-                if (!Server.UserVM.ServerUser.UserGroupVM.PrivilegeVM.EXECUTING_REACTION_CONFIG)
+                if (!Server.UserVM.ServerUser.UserGroupVM.PrivilegeVM.EXECUTING_DEVICE_CONFIG)
                 {
                     Log.Warn("Не хватает прав для удаления устройства");
                     JournalList.Warning("Не хватает прав для удаления устройства", true);

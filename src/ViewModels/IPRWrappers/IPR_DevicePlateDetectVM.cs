@@ -389,12 +389,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
             if (platedet.__isset.rect)
             {
                 // An all-zero rectangle is replaced by one with a 5% margin on each side (0.05,
-                // 0.05, 0.90, 0.90) before it is exposed. The check and the replacement act on
-                // _platedet, which is the same object as platedet when Load is called from the
-                // constructor.
-                if (IsDefaultRect(_platedet.Rect))
+                // 0.05, 0.90, 0.90) before it is exposed.
+                if (IsDefaultRect(platedet.Rect))
                 {
-                    _platedet.Rect = new IPR_Rect
+                    platedet.Rect = new IPR_Rect
                                          {
                                              X=0.05,
                                              Y=0.05,

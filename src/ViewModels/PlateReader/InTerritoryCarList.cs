@@ -339,9 +339,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
 
             if (item2 == null)
             {
-                // A plate text not yet listed is added only when its direction is EXIT. Only
+                // A plate text not yet listed is added only when its direction is IN. Only
                 // entries added here get the removal handler.
-                if (plate.Direction == IPR_PlateDirection.EXIT)
+                if (plate.Direction == IPR_PlateDirection.IN)
                 {
                     plate.NumberRemoving += OnNumberRemoved;
                     _carList.Add(plate);
@@ -350,9 +350,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             }
 
             // Если номер найден, то обработки об удалении можно не производить (номер уже отображается в списке)
-            if (plate.Direction == IPR_PlateDirection.EXIT)
+            if (plate.Direction == IPR_PlateDirection.IN)
             {
-                // When the plate text is already listed and the event is EXIT, the listed entry
+                // When the plate text is already listed and the event is IN, the listed entry
                 // stays as it is.
                 if (plate.Time > item2.Time)
                     item2 = plate;

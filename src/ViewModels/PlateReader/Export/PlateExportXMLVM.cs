@@ -406,12 +406,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader.Export
                         writer.WriteStartElement("main");
                         writer.WriteAttributeString("name", this.NameMainTable);
 
-                        // This list is created outside the camera loop, so each camera's duration
-                        // report also covers every earlier camera's plates.
-                        var list = new List<PlateItemVM>();
-
                         foreach (var plate in this._initExportPlateList.Values)
                         {
+                            var list = new List<PlateItemVM>();
                             foreach (var pl in plate)
                             {
                                 list.Add(pl.Key);
