@@ -216,7 +216,7 @@ namespace PrideTo.IPRecord.StandInServer
         {
             var s = Copy(p?.Storage) ?? throw Err("Не задано хранилище", Warning);
             var g = p.__isset.groupid ? Find(_groupStorages, p.Groupid, "Архив") : _groupStorages.Values.FirstOrDefault() ?? throw Err("На сервере нет архива для хранилища", Warning);
-            if (_groupStorages.Values.SelectMany(x => x.Storagelist).Any(x => x.Disk == s.Disk)) throw Err($"Хранилище на диске {s.Disk} уже есть", Warning);
+            if (g.Storagelist.Any(x => x.Disk == s.Disk)) throw Err($"Хранилище на диске {s.Disk} уже есть в архиве", Warning);
             if (string.IsNullOrEmpty(s.Id)) s.Id = NewId();
             FillSpace(s);
             g.Storagelist.Add(s);
@@ -298,6 +298,8 @@ namespace PrideTo.IPRecord.StandInServer
                     _accessNumbers.Remove(item.Numid);
                     x = new() { Numid = item.Numid };
                 }
+                else if (string.IsNullOrWhiteSpace(item.Number)) throw Err("Не задан номер", Warning);
+                else if (_accessNumbers.Values.Any(n => n.Numid != item.Numid && string.Equals(n.Number, item.Number, StringComparison.OrdinalIgnoreCase))) throw Err($"Номер {item.Number} уже есть в списке доступа", Warning);
                 else if (item.__isset.numid && _accessNumbers.TryGetValue(item.Numid, out var cur)) x = Merge(cur, item);
                 else
                 {

@@ -47,7 +47,7 @@ namespace PrideTo.IPRecord.StandInServer
 
         public Handler()
         {
-            var admins = new IPR_UserGroup { Id = NewId(), Name = "Администраторы", Privilege = new HashSet<IPR_PrivilegeRights>(Enum.GetValues<IPR_PrivilegeRights>()) };
+            var admins = new IPR_UserGroup { Id = "43b73404-753e-4454-b25a-384eceb9fb13", Name = "Администраторы", Privilege = new HashSet<IPR_PrivilegeRights>(Enum.GetValues<IPR_PrivilegeRights>()) };
             _groups[admins.Id] = admins;
             _users["admin"] = new IPR_User { Login = "admin", Password = Hash("admin"), Usergroupid = admins.Id };
             var archive = new IPR_GroupStorage { Id = NewId(), Name = "Архив", Storagelist = new() };

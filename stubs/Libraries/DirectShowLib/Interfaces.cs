@@ -79,7 +79,6 @@ namespace DirectShowLib
     public interface IBasicAudio
     {
         [PreserveSig] int put_Volume([In] int lVolume);
-        [PreserveSig] int get_Volume(out int plVolume);
     }
 
     [ComImport, Guid("36b73880-c2c8-11cf-8b46-00805f6cef60"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]

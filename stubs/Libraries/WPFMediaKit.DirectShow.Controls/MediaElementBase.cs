@@ -10,7 +10,6 @@ namespace WPFMediaKit.DirectShow.Controls
     {
         public static readonly RoutedEvent MediaOpenedEvent = EventManager.RegisterRoutedEvent("MediaOpened", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MediaElementBase));
         public static readonly RoutedEvent MediaClosedEvent = EventManager.RegisterRoutedEvent("MediaClosed", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MediaElementBase));
-        public static readonly RoutedEvent MediaEndedEvent = EventManager.RegisterRoutedEvent("MediaEnded", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MediaElementBase));
 
         public static readonly DependencyProperty VolumeProperty = DependencyProperty.Register("Volume", typeof(double), typeof(MediaElementBase),
             new FrameworkPropertyMetadata(1.0, (d, e) => ((MediaElementBase)d).OnVolumeChanged()));
@@ -38,12 +37,6 @@ namespace WPFMediaKit.DirectShow.Controls
         {
             add { AddHandler(MediaClosedEvent, value); }
             remove { RemoveHandler(MediaClosedEvent, value); }
-        }
-
-        public event RoutedEventHandler MediaEnded
-        {
-            add { AddHandler(MediaEndedEvent, value); }
-            remove { RemoveHandler(MediaEndedEvent, value); }
         }
 
         public event EventHandler<MediaFailedEventArgs> MediaFailed;
@@ -136,9 +129,9 @@ namespace WPFMediaKit.DirectShow.Controls
             Dispatcher.BeginInvoke(new Action(() => RaiseEvent(new RoutedEventArgs(MediaClosedEvent, this))));
         }
 
+        // A hook for derived elements; the end of the media raises nothing else here.
         protected virtual void OnMediaPlayerEnded()
         {
-            Dispatcher.BeginInvoke(new Action(() => RaiseEvent(new RoutedEventArgs(MediaEndedEvent, this))));
         }
 
         protected virtual void OnMediaPlayerFailed(MediaFailedEventArgs e)
