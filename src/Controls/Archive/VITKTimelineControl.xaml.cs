@@ -206,6 +206,7 @@ namespace PrideTo.IPRecord.Main.Controls.Archive
                 TotalTimelineGrid.Height = 0;
                 MediumRange = new TimeSpan(ToDateTime.Ticks - FromDateTime.Ticks);
                 RenderMediumTimeline(MediumTimeline, FromDateTime, ToDateTime);
+                RenderMediumTimelineScale();
 
             }
             else
@@ -906,6 +907,7 @@ namespace PrideTo.IPRecord.Main.Controls.Archive
             // markers are rebuilt when the viewbox resizes.
             OnMediumRangeChanged(new DependencyPropertyChangedEventArgs());
             RenderMediumPlaySlider(PlayDateTime);
+            RenderMediumTimelineScale();
             RenderTotalPlaySlider(PlayDateTime);
             RenderTotalTimelineScale();
             RenderAccurateScale();
@@ -1489,6 +1491,8 @@ namespace PrideTo.IPRecord.Main.Controls.Archive
         #region Логика - Переключатели записей
         protected void GoToNextRecord()
         {
+            if (IntRecordList == null)
+                return;
             DateTime newdt;
             DateTime dat = PlayDateTime;
             // The next record is the first active one after CurrentPlayRecord in list order. When
@@ -1528,6 +1532,8 @@ namespace PrideTo.IPRecord.Main.Controls.Archive
 
         protected void GoToPreviousRecord()
         {
+            if (IntRecordList == null)
+                return;
             DateTime newdt;
             DateTime dat = PlayDateTime;
             // The previous record is the last active one before CurrentPlayRecord. When
@@ -1563,6 +1569,8 @@ namespace PrideTo.IPRecord.Main.Controls.Archive
         protected long GetRecordNumber(DateTime playtime)
         {
             IPR_ArchiveRecordTimelineVM val;
+            if (IntRecordList == null)
+                return 0;
             // With forward rate this picks the first active record not yet finished at playtime.
             // With reverse rate it picks the last active record that started before playtime. Both
             // rely on list order by time.
