@@ -624,6 +624,7 @@ namespace PrideTo.IPRecord.Main.Controls.Device
 
             if (moveposx > _downX)
             {
+                m_Rectangle.Margin = new Thickness(_downX, m_Rectangle.Margin.Top, 0, 0);
                 m_Rectangle.Width = moveposx - _downX;
             }
             else
@@ -634,6 +635,7 @@ namespace PrideTo.IPRecord.Main.Controls.Device
 
             if (moveposy > _downY)
             {
+                m_Rectangle.Margin = new Thickness(m_Rectangle.Margin.Left, _downY, 0, 0);
                 m_Rectangle.Height = moveposy - _downY;
             }
             else
@@ -1035,8 +1037,8 @@ namespace PrideTo.IPRecord.Main.Controls.Device
                 {
                     this._isleftmMove = true;
 
-                    // On the first real move the frame jumps to the press point. After that only
-                    // its size and its origin on the flipped sides change.
+                    // On the first real move the frame jumps to the press point. After that its
+                    // origin and size follow the pointer on each side of the press point.
                     if (this._isPlateRectangleFirstMove)
                     {
                         this._isPlateRectangleFirstMove = false;
@@ -1046,6 +1048,7 @@ namespace PrideTo.IPRecord.Main.Controls.Device
 
                     if (moveposx > _downX)
                     {
+                        Canvas.SetLeft(m_PlateRectangle, _downX);
                         m_PlateRectangle.Width = moveposx - _downX;
                     }
                     else
@@ -1056,6 +1059,7 @@ namespace PrideTo.IPRecord.Main.Controls.Device
 
                     if (moveposy > _downY)
                     {
+                        Canvas.SetTop(m_PlateRectangle, _downY);
                         m_PlateRectangle.Height = moveposy - _downY;
                     }
                     else
@@ -1215,19 +1219,17 @@ namespace PrideTo.IPRecord.Main.Controls.Device
 
         /// <summary>
         /// Moves the MediaInfoChanged subscription from the old element to the new one. If the old
-        /// element is null, the method returns before it subscribes to the new one.
+        /// element is null, only the unsubscribe step is skipped.
         /// </summary>
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.OldValue is DeviceVM)
             {
                 MediaArchivePlayerElement element = (e.OldValue as DeviceVM)?.Element;
-                if (element == null)
+                if (element != null)
                 {
-                    return;
+                    element.MediaInfoChanged -= OnMediaInfoChange;
                 }
-
-                element.MediaInfoChanged -= OnMediaInfoChange;
             }
 
             if (this.DataContext is DeviceVM)
