@@ -30,8 +30,8 @@ namespace PrideTo.IPRecord.Main.Controls.OtherWindows {
 
 
         /// <summary>
-        /// Back and Forward commands always report CanExecute true, so only these IsEnabled values
-        /// reflect the history.
+        /// Back and Forward commands report CanExecute from the history, and these IsEnabled values
+        /// reflect it too.
         /// </summary>
         private void wbSample_Navigated(object sender, NavigationEventArgs e) {
             btnBack1.IsEnabled = wbSample.CanGoBack;
@@ -39,7 +39,7 @@ namespace PrideTo.IPRecord.Main.Controls.OtherWindows {
         }
 
         private void BrowseBack_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
-            e.CanExecute = true;
+            e.CanExecute = (wbSample != null) && wbSample.CanGoBack;
         }
 
         private void BrowseBack_Executed(object sender, ExecutedRoutedEventArgs e) {
@@ -48,7 +48,7 @@ namespace PrideTo.IPRecord.Main.Controls.OtherWindows {
 
 
         private void BrowseForward_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
-            e.CanExecute = true;
+            e.CanExecute = (wbSample != null) && wbSample.CanGoForward;
         }
 
         private void BrowseForward_Executed(object sender, ExecutedRoutedEventArgs e) {
