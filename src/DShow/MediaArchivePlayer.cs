@@ -96,6 +96,7 @@ namespace PrideTo.IPRecord.Main.DShow
                                                                 if (time < 0)
                                                                 {
                                                                     Log.Error(this.m_filterParam.camid + " при событии от фильтра на пересборку графа time<0 " + time);
+                                                                    time = 0;
                                                                 }
                                                                 // The flag must be set before SetPlayTimeOnGraph so
                                                                 // that call rebuilds the whole graph through
@@ -104,9 +105,8 @@ namespace PrideTo.IPRecord.Main.DShow
                                                                 IsNeedRebuild = true;
                                                                 SetNumRecord = number;
                                                                 // Time and number are .NET ticks from the filter; a
-                                                                // negative time is only logged above, yet new
-                                                                // DateTime throws for it, so this call fails on the
-                                                                // dispatcher.
+                                                                // negative time is logged and set to zero above,
+                                                                // so new DateTime always accepts it here.
                                                                 SetPlayTimeOnGraph(new DateTime(time));
 
                                                                 // In rewind mode the new graph starts in normal
