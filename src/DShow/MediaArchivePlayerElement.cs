@@ -1082,7 +1082,7 @@ namespace PrideTo.IPRecord.Main.DShow
         /// </summary>
         protected void SetCurrentNumRecordInternal(long value)
         {
-            m_ignoreCurrentNumRecordPropertyChangedCallback = true;
+            m_ignoreCurrentNumRecordPropertyChangedCallback = CurrentNumRecord != value;
             CurrentNumRecord = value;
         }
 
@@ -1169,7 +1169,7 @@ namespace PrideTo.IPRecord.Main.DShow
         /// </summary>
         protected void SetCurrentDateTimeInternal(DateTime value)
         {
-            m_ignoreCurrentDateTimePropertyChangedCallback = true;
+            m_ignoreCurrentDateTimePropertyChangedCallback = CurrentDateTime != value;
             CurrentDateTime = value;
         }
 
