@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace PrideTo.IPRecord.Main.Helpers
 {
@@ -23,6 +24,8 @@ namespace PrideTo.IPRecord.Main.Helpers
             foreach (T i in collection)
                 Items.Add(i);
 
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
@@ -36,6 +39,8 @@ namespace PrideTo.IPRecord.Main.Helpers
             foreach (T i in collection)
                 Items.Remove(i);
 
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
@@ -54,6 +59,8 @@ namespace PrideTo.IPRecord.Main.Helpers
             foreach (T i in collection)
                 Items.Add(i);
 
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
