@@ -90,17 +90,19 @@ namespace PrideTo.IPRecord.Main.Helpers
         {
             T last;
             last = default(T);
+            bool removed = false;
             this.sync.AcquireWriterLock(Timeout.Infinite);
             collection.Add(item);
             if (collection.Count > max && max > 0)
             {
+                removed = true;
                 last = collection[0];
                 collection.RemoveAt(0);
             }
             this.sync.ReleaseWriterLock();
             // The removal is announced before the add so listeners apply index changes in the
             // order they happened.
-            if (CollectionChanged != null && last!=null)
+            if (CollectionChanged != null && removed)
                 CollectionChanged(this, new NotifyCollectionChangedEventArgs(changedItem: last, action: NotifyCollectionChangedAction.Remove, index: 0));
 
             if (CollectionChanged != null)
@@ -312,12 +314,12 @@ namespace PrideTo.IPRecord.Main.Helpers
 
         public IEnumerator<T> GetEnumerator()
         {
-            return this.collection.GetEnumerator();
+            return this.ToList().GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return this.collection.GetEnumerator();
+            return this.ToList().GetEnumerator();
         }
 
         public int IndexOf(T item)

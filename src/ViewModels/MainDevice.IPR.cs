@@ -187,7 +187,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                             }
 
                             // On STOP every device is closed, whether or not the status changed.
-                            // This loop runs without taking the DeviceList lock.
+                            // The loop walks a copy of DeviceList that its enumerator takes under the lock.
                             if (ev.Status == IPR_MediaServerStatus.MEDIA_SERVER_STATUS_STOP)
                                 foreach (var vm in DeviceList)
                                     vm.Close();
