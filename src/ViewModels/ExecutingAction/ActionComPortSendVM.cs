@@ -260,7 +260,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingAction
                             }
                             AddInList(ref result, currCommandType, ref currCommandValue);
                             currCommandType = IPR_ComPortCommandType.Text;
-                            if (AddCur(dataString[i], currCommandType, ref currCommandValue) == false)
+                            if (dataString[i] != delimBytepackBegin
+                                && AddCur(dataString[i], currCommandType, ref currCommandValue) == false)
                             {
                                 DataStringErrorMessage = "Недопустимый символ во фрагменте данных (позиция " + i + ")";
                                 return new List<IPR_ComPortCommand>();
