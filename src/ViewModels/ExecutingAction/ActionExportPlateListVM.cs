@@ -336,9 +336,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingAction
         public override void CancelToCurrent()
         {
             CancelToCurrentBase();
-            // NewDeviceList is not rebuilt here, so the device selection shown can still differ
-            // from the restored Camid.
+            // NewDeviceList is rebuilt here, so the device selection shown matches the restored
+            // Camid.
             _clientExportPlateList = _serverExportPlateList.CloneNew();
+            NewDeviceList = CamIDToList(_clientExportPlateList.FilterParam.Camid);
             IsNotEqualRefresh();
         }
 
