@@ -95,9 +95,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingAction
         public override void CancelToCurrent()
         {
             base.CancelToCurrent();
-            // NewDeviceList is not rebuilt here, so the device selection shown can still differ
-            // from the restored Camid.
+            // NewDeviceList is rebuilt here, so the device selection shown matches the restored
+            // Camid.
             _clientGetCamPicture = _serverGetCamPicture.CloneNew();
+            NewDeviceList = CamIDToList(_clientGetCamPicture.Camid);
             IsNotEqualRefresh();
         }
 
