@@ -72,7 +72,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingAction
                 OnPropertyChanged("NewType");
                 // Switching between ASCI and HEX reparses the same text, so the bytes change with
                 // the type; e.g. "41" is two bytes in ASCI but one byte 0x41 in HEX.
-                UpdateNewData(NewDataString);
+                if (NewDataString != null)
+                    UpdateNewData(NewDataString);
                 IsNotEqualRefresh();
             }
         }
