@@ -257,7 +257,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingDevice.Options
 		{
 			// Rebuilds fresh clones from the current list, dropping every edit and re-subscribing
 			// through the NewInputs setter.
-			NewInputs = new List<IPR_InputEDVM>(Inputs.Select(il => new IPR_InputEDVM((IPR_InputED)PrideTo.IPRecord.Main.Helpers.HelperFunc.CloneObj(il))));
+			NewInputs = new List<IPR_InputEDVM>((Inputs ?? new List<IPR_InputED>()).Select(il => new IPR_InputEDVM((IPR_InputED)PrideTo.IPRecord.Main.Helpers.HelperFunc.CloneObj(il))));
 			IsNotEqualRefresh();
 		}
 
