@@ -157,6 +157,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingDevice.Params
 			{
 				NewPassword = null;
 			}
+			if (param.__isset.login)
+			{
+				NewLogin = null;
+			}
 		}
 
 		/// <summary>
