@@ -305,10 +305,10 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 
 
                 // Opens or closes the window according to the saved IsEnabled flag. This runs
-                // before the template is selected, so the window is shown while the selection is
-                // still -1.
-                IsShow = IsEnabled;
+                // after the template is selected, so the stream sync on show sees a valid
+                // selection.
                 SetSelectedGridTemplateIndexFromID(GeneralConfigObj.SelectedGridTemplateID);
+                IsShow = IsEnabled;
 
                 return true;
             }
@@ -778,7 +778,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
             {
                 foreach (var gridTemplateItem in e.NewItems)
                 {
-                    if (gridTemplateItem is GridTemplateItemVM)
+                    if ((gridTemplateItem is GridTemplateItemVM) && ((gridTemplateItem as GridTemplateItemVM).Device.Target is DeviceVM))
                     {
                         ((gridTemplateItem as GridTemplateItemVM).Device.Target as DeviceVM).IsVisibleInGridTemplateCount++;
                         ((gridTemplateItem as GridTemplateItemVM).Device.Target as DeviceVM).AddLocalGridTemplate(gridTemplateItem as GridTemplateItemVM);
