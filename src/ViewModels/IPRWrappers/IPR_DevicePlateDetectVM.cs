@@ -871,7 +871,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
                 }
 
                 _newIsTakeInDirection = value;
-                _isIsTakeInDirectionEdited = (this.IsTakeInDirection != this.NewIsTakeInDirection);
+                _isIsTakeInDirectionEdited = _platedet.TakingDirections != null && (this.IsTakeInDirection != this.NewIsTakeInDirection);
                 OnPropertyChanged("NewIsTakeInDirection");
                 OnPropertyChanged("IsNotEqual");
             }
@@ -918,7 +918,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
                 }
 
                 _newIsTakeOutDirection = value;
-                _isIsTakeOutDirectionEdited = (this.IsTakeOutDirection != this.NewIsTakeOutDirection);
+                _isIsTakeOutDirectionEdited = _platedet.TakingDirections != null && (this.IsTakeOutDirection != this.NewIsTakeOutDirection);
                 OnPropertyChanged("NewIsTakeOutDirection");
                 OnPropertyChanged("IsNotEqual");
             }
@@ -965,7 +965,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
                 }
 
                 _newIsTakeUnknownDirection = value;
-                _isIsTakeUnknownDirectionEdited = (this.IsTakeUnknownDirection != this.NewIsTakeUnknownDirection);
+                _isIsTakeUnknownDirectionEdited = _platedet.TakingDirections != null && (this.IsTakeUnknownDirection != this.NewIsTakeUnknownDirection);
                 OnPropertyChanged("NewIsTakeUnknownDirection");
                 OnPropertyChanged("IsNotEqual");
             }
@@ -1761,9 +1761,12 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
             this.NewMaxPlateSize = this.MaxPlateSize;
             this.NewMinPlateSize = this.MinPlateSize;
             this.NewRect = this.Rect;
-            this.NewIsTakeInDirection = this.IsTakeInDirection;
-            this.NewIsTakeOutDirection = this.IsTakeOutDirection;
-            this.NewIsTakeUnknownDirection = this.IsTakeUnknownDirection;
+            if (_platedet.TakingDirections != null)
+            {
+                this.NewIsTakeInDirection = this.IsTakeInDirection;
+                this.NewIsTakeOutDirection = this.IsTakeOutDirection;
+                this.NewIsTakeUnknownDirection = this.IsTakeUnknownDirection;
+            }
             this.NewMinAuthenticCount = this.MinAuthenticCount;
             this.NewDetectCountToDB = this.DetectCountToDB;
             this.NewNoDetectCountToDB = this.NoDetectCountToDB;
