@@ -86,9 +86,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
 
                 _isIsUseFPSFromFileEdited = IsUseFPSFromFile != NewIsUseFPSFromFile;
 
-                // Raises the FPS notice, not one for this property, so a view bound to
-                // IsUseFPSFromFile is not told of the change.
-                OnPropertyChanged("FPS");
+                // Raises the notice for this property, so a view bound to
+                // IsUseFPSFromFile is told of the change.
+                OnPropertyChanged("IsUseFPSFromFile");
                 OnPropertyChanged("IsNotEqual");
             }
         }
@@ -115,15 +115,15 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
 
         public bool IsFileLoop
         {
-            // Reads the stored flag inverted, yet Load below assigns it without inverting and
-            // ToIPR sends the New value without inverting. Any change here must keep these three
+            // Reads the stored flag without inverting, as Load below assigns it and
+            // ToIPR sends the New value. Any change here must keep these three
             // consistent.
-            get { return !_fileprop.IsFileLoop; }
+            get { return _fileprop.IsFileLoop; }
             set
             {
-                if (value == !_fileprop.IsFileLoop)
+                if (value == _fileprop.IsFileLoop)
                     return;
-                _fileprop.IsFileLoop = !value;
+                _fileprop.IsFileLoop = value;
 
                 _isIsFileLoopEdited = IsFileLoop != NewIsFileLoop;
 
@@ -178,7 +178,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.IPRWrappers
             // on the same scale.
             if (fileprop.__isset.isEnabledFPS)
                 IsUseFPSFromFile = NewIsUseFPSFromFile = !fileprop.IsEnabledFPS;
-            // Goes through the inverting setter, so the stored flag ends up as the negation of the
+            // Goes through the setter, so the stored flag ends up equal to the
             // incoming value.
             if (fileprop.__isset.isFileLoop)
                 IsFileLoop = NewIsFileLoop = fileprop.IsFileLoop;
