@@ -343,9 +343,9 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 if ((!IsAlreadyAdded) && (IsRtspUrl))
                 {
                     Uri urturl = new Uri(_finddev.RtspUrl, UriKind.RelativeOrAbsolute);
-                    Uri uriurl = new Uri(_finddev.Url, UriKind.RelativeOrAbsolute);
+                    Uri uriurl;
                     // Both URIs must be absolute because Host throws on a relative Uri.
-                    if (uriurl.IsAbsoluteUri && urturl.IsAbsoluteUri)
+                    if (Uri.TryCreate(_finddev.Url, UriKind.RelativeOrAbsolute, out uriurl) && uriurl.IsAbsoluteUri && urturl.IsAbsoluteUri)
                     {
                         if (uriurl.Host != urturl.Host)
                         {
