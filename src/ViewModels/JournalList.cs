@@ -336,7 +336,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
             }
             finally
             {
-                ShowJournalFromDB();
+                HelperFunc.RunInDispatcher(() => ShowJournalFromDB(), DispatcherPriority.Render);
                 IsSearchNotInProcess = true;
             }
         }
@@ -371,7 +371,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                     break;
                 case EJournalPeriod.Месяц:
                     _fromTime = DateTime.Today.AddMonths(-1);
-                    _toTime = FromTime.AddMonths(1).AddHours(23).AddMinutes(59).AddSeconds(59);
+                    _toTime = DateTime.Today.AddHours(23).AddMinutes(59).AddSeconds(59);
                     OnPropertyChanged(nameof(FromTime));
                     OnPropertyChanged(nameof(ToTime));
                     break;
@@ -516,9 +516,9 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
         private void GetDataTable(string sql)
         {
-            // Cleared first, so a failed query leaves an empty result list rather than the
-            // previous one.
-            _journalFromDB.Clear();
+            // A new list is started first, so a failed query leaves an empty result list rather
+            // than the previous one.
+            var list = new List<JournalRecord>();
             try
             {
                 using (SQLiteConnection conn = new SQLiteConnection())
@@ -530,7 +530,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                         cmd.CommandText = sql;                        
                         var rd = cmd.ExecuteReader();
                         while (rd.Read())
-                            _journalFromDB.Add(new JournalRecord(rd));
+                            list.Add(new JournalRecord(rd));
                     }
                 }
             }
@@ -538,6 +538,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
             {
                 Log.Error(ex.Message);
             }
+            _journalFromDB = list;
         }
 
         /// <summary>
