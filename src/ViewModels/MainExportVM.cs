@@ -97,9 +97,11 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 MainExportConfig mec = new MainExportConfig();
                 XmlSerializer xml = new XmlSerializer(typeof(MainExportConfig));
                 if (!File.Exists(_configPath.FullConfigName(ConfigFileNameMainExport))) return true;
-                TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMainExport));
-                mec = (MainExportConfig)xml.Deserialize(reader);
-                reader.Close();  
+                using (TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMainExport)))
+                {
+                    mec = (MainExportConfig)xml.Deserialize(reader);
+                    reader.Close();  
+                }
                 ExportPath = mec.LastExportPath;
                 // The list is cleared before reloading. A missing ExportedVideoList in the file
                 // throws here, is caught, and shows a journal warning.
