@@ -129,7 +129,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader.Custom.OBROMEX
             {
                 // Expiry is judged against the time the plate was recognised, not the current
                 // time.
-                return this.ActualDateTime < this._parent.Time;
+                return this._parent.Time - this.ActualDateTime >= TimeSpan.FromDays(1);
             }
         }
         
@@ -286,7 +286,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader.Custom.OBROMEX
                 return;
             }
 
-            // Green requires access, a permit and a date no earlier than the plate time.
+            // Green requires access, a permit and a date no earlier than the plate's day.
             if (this.Access && this.IsHavePermit && !this.IsExpiredActual)
             {
                 this.Color = Colors.Green;
