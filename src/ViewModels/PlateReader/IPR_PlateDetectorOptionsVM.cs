@@ -80,9 +80,11 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             get { return (this.NewMode & ANPR_DETECTMODE1) == ANPR_DETECTMODE1; }
             set
             {
-                // Ignores value: unchecking still sets the bit, so a mode bit can only be cleared
-                // through NewMode or NewAlgoritm.
-                this.NewMode |= ANPR_DETECTMODE1;
+                // Sets or clears the bit according to value.
+                if (value)
+                    this.NewMode |= ANPR_DETECTMODE1;
+                else
+                    this.NewMode &= ~ANPR_DETECTMODE1;
                 OnPropertyChanged("IsANPR_DETECTMODE1");
             }
         }
@@ -92,7 +94,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             get { return (this.NewMode & ANPR_DETECTMODE2) == ANPR_DETECTMODE2; }
             set
             {
-                this.NewMode |= ANPR_DETECTMODE2;
+                if (value)
+                    this.NewMode |= ANPR_DETECTMODE2;
+                else
+                    this.NewMode &= ~ANPR_DETECTMODE2;
                 OnPropertyChanged("IsANPR_DETECTMODE2");
             }
         }
@@ -102,7 +107,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             get { return (this.NewMode & ANPR_DETECTMODE3) == ANPR_DETECTMODE3; }
             set
             {
-                this.NewMode |= ANPR_DETECTMODE3;
+                if (value)
+                    this.NewMode |= ANPR_DETECTMODE3;
+                else
+                    this.NewMode &= ~ANPR_DETECTMODE3;
                 OnPropertyChanged("IsANPR_DETECTMODE3");
             }
         }
@@ -112,7 +120,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             get { return (this.NewMode & ANPR_DETECTMODE4) == ANPR_DETECTMODE4; }
             set
             {
-                this.NewMode |= ANPR_DETECTMODE4;
+                if (value)
+                    this.NewMode |= ANPR_DETECTMODE4;
+                else
+                    this.NewMode &= ~ANPR_DETECTMODE4;
                 OnPropertyChanged("IsANPR_DETECTMODE4");
             }
         }
@@ -517,8 +528,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             }
 
             // If rangeElements or picturePath is not set in the first Load, that child stays null.
-            // ToIPR then dereferences it without a check, while IsNotEqual and CancelToCurrent do
-            // check for null.
+            // ToIPR, IsNotEqual and CancelToCurrent check for null.
             if (options.__isset.rangeElements)
             {
                 if (RangeElements != null)
@@ -545,7 +555,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             IPR_PlateDetectorOptions options = new IPR_PlateDetectorOptions();
 
             // The whole list of formats is sent if any country changed.
-            if(RangeElements.IsNotEqual)
+            if(RangeElements != null && RangeElements.IsNotEqual)
                 options.RangeElements = RangeElements.ToIPR();
 
             if (this.Mode != this.NewMode)
@@ -567,7 +577,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                 options.DefaultAccessTypeID = NewDefaultAccesTypeID;
 
 
-            if (PictureDiskPath.IsNotEqual)
+            if (PictureDiskPath != null && PictureDiskPath.IsNotEqual)
                 options.PicturePath = PictureDiskPath.ToIPR();
 
             return options;
