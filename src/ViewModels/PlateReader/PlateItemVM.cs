@@ -832,7 +832,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         }
 
         /// <summary>
-        /// The number type is not reset here, so a pending type edit survives cancel.
+        /// Resets every pending value, the number type included, to the current one.
         /// </summary>
         public void CancelToCurrent()
         {
@@ -841,6 +841,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             NewIsAuthentic = IsAuthentic;
             NewComment = Comment;
             NewPermission = Permission;
+            NewTypeNumber = TypeNumber;
         }
 
         public ICommand AsyncChangeCommand
@@ -886,9 +887,13 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         /// </summary>
         protected void ChangeCurrentType()
         {
-            // Precondition: AccessNumber is non-null here; SetAccessNumber leaves it null when the
-            // server or PlateReader is missing or the lookup throws, and this line would then
-            // throw NullReferenceException.
+            // SetAccessNumber leaves AccessNumber null when the server or PlateReader is missing
+            // or the lookup throws; there is then nothing to change.
+            if (AccessNumber == null)
+            {
+                return;
+            }
+
             if (AccessNumber.NewTypeID == AccessNumber.TypeID)
             {
                 return;
@@ -933,6 +938,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                         service.ChangePlateNumber(ToChangeIPR(),
                                                   CameraPlate.CamID);
                     });
+
+                // Runs only after the server accepted the edit; failures are caught below.
+                ChangeCurrentType();
             }
             catch (IPR_Exception exp)
             {
@@ -948,10 +956,6 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             {
                 IsBusy = false;
             }
-
-            // Runs after the finally block whether Change succeeded, failed or was refused for
-            // lack of rights, so the local type can change even when the server rejected the edit.
-            ChangeCurrentType();
         }
 
         public ICommand AsyncChangePlatePermissionCommand
