@@ -473,17 +473,17 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
 
         /// <summary>
         /// Types are shown when their ID contains the typed ID; an empty ID shows them all. The
-        /// cast targets IPR_AccessType, so any other item type in the view is filtered out.
+        /// cast targets IPR_AccessTypeVM, so any other item type in the view is filtered out.
         /// </summary>
         private bool FilterPlateAccessTypeList(object obj)
         {
             if (String.IsNullOrEmpty(AccessTypeToAdd.TypeID)) return true;
             if (obj == null) return false;
 
-            IPR_AccessType itr = obj as IPR_AccessType;
+            IPR_AccessTypeVM itr = obj as IPR_AccessTypeVM;
             if (itr == null) return false;
 
-            return itr.Id.Contains(AccessTypeToAdd.TypeID);
+            return itr.TypeID.Contains(AccessTypeToAdd.TypeID);
         }
 
         public ICollectionView PlateAccessTypeListCollection
