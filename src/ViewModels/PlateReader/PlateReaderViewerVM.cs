@@ -950,6 +950,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                     List<Object> newsearchlist = new List<Object>();
                     foreach (Tuple<ServerClientVM,List<IPR_PlateItem>> tup_item in stacklist)
                     {
+                        if (tup_item.Item2 == null) continue;
                         //вложенный запрос для сортировки по времени
                         foreach (IPR_PlateItem plateitem in tup_item.Item2.OrderByDescending(x => x.Time))
                         {
@@ -959,8 +960,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                             newsearchlist.Add(newp_item);
                         }                       
                     }
-                    // The view is replaced from the query thread, not through the dispatcher.
-                    this.SetCombinedSearchPlateList(newsearchlist);
+                    // The view is replaced on the UI thread through the dispatcher.
+                    HelperFunc.RunInDispatcher(() => this.SetCombinedSearchPlateList(newsearchlist), DispatcherPriority.Input);
                 }
                 catch (Exception e)
                 {
@@ -1123,6 +1124,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                     List<Object> newsearchlist = new List<Object>();
                     foreach (Tuple<ServerClientVM, List<IPR_PlateItem>> tup_item in stacklist)
                     {
+                        if (tup_item.Item2 == null) continue;
                         //вложенный запрос для сортировки по времени
                         foreach (IPR_PlateItem plateitem in tup_item.Item2.OrderByDescending(x => x.Time))
                         {
@@ -1130,7 +1132,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                             newsearchlist.Add(newp_item);
                         }
                     }
-                    this.SetCombinedRouteFindList(newsearchlist);
+                    HelperFunc.RunInDispatcher(() => this.SetCombinedRouteFindList(newsearchlist), DispatcherPriority.Input);
                 }
                 catch (Exception e)
                 {
