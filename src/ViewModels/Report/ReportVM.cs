@@ -796,7 +796,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
                                     ColumnIsEnabledNameVM type = GetColumnVMListItem(EReportColumn.AccessListType);
                                     if (type != null && type.IsEnabled)
                                     {
-                                        excelWorksheet.Cells[firstRow, firstColumn].Value = item.Plate.AccessListType.Name;
+                                        excelWorksheet.Cells[firstRow, firstColumn].Value = item.Plate.AccessListType?.Name;
                                         excelWorksheet.Cells[firstRow, firstColumn].Style.Border.Left.Style =
                                         excelWorksheet.Cells[firstRow, firstColumn].Style.Border.Right.Style = ExcelBorderStyle.Thin;
                                         firstColumn++;
