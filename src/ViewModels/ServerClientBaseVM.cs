@@ -628,12 +628,14 @@ namespace PrideTo.IPRecord.Main.ViewModels
             catch (IPRecordErrors.IPR_Exception ex)
             {
                 IsAutorized = false;
+                IsFoundError = true;
                 Log.Warn("Ошибка при поиске сервера " + DisplayName + " по адресу " + ConnectStr + ":" + Port.ToString() + ". Server: " + ex.Mymessage);
                 JournalList.LevelLog(ex.Level, "Ошибка при поиске сервера " + DisplayName + " по адресу " + ConnectStr + ":" + Port.ToString() + ". Server: " + ex.Mymessage, true);
             }
             catch (Exception ex)
             {
                 IsAutorized = false;
+                IsFoundError = true;
                 Log.Warn("Сервер " + DisplayName + " по адресу " + ConnectStr + ":" + Port.ToString() + " не найден. " + ex.Message);
                 JournalList.Warning("Сервер " + DisplayName + " по адресу " + ConnectStr + ":" + Port.ToString() + " не найден.", true);
             }
@@ -819,13 +821,23 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 // skipped. Only the host parts of the two addresses are compared, so ports and
                 // paths are ignored.
                 return DeviceList.OfType<DeviceVM>().Where(dvm => dvm.Protocol != IPRecordTypes.IPR_ProtocolType.E_ONVIF_G
-                    && !String.IsNullOrWhiteSpace(dvm.ConnectStr)).FirstOrDefault(dvm => new Uri(dvm.ConnectStr, UriKind.RelativeOrAbsolute).Host
-                    == new Uri(host, UriKind.RelativeOrAbsolute).Host);
+                    && !String.IsNullOrWhiteSpace(dvm.ConnectStr)).FirstOrDefault(dvm => GetAddressHost(dvm.ConnectStr)
+                    == GetAddressHost(host));
             }
             finally
             {
                 DeviceList.Unlock();
             }
+        }
+
+        protected static string GetAddressHost(string address)
+        {
+            Uri uri;
+            if (Uri.TryCreate(address, UriKind.Absolute, out uri) && !String.IsNullOrEmpty(uri.Host))
+                return uri.Host;
+            if (Uri.TryCreate("http://" + address.Trim(), UriKind.Absolute, out uri))
+                return uri.Host;
+            return address.Trim();
         }
 
         public DeviceVM GetDeviceByIndex(int index)
