@@ -321,6 +321,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
         {
             // The entry is removed from the list first and then detached from its group.
             StorageVM storagevm = GetStorageByID(storageid);
+            if (storagevm == null) return;
             ServerStorageList.Remove(storagevm);
             storagevm.GroupStorageVM = null;
         }
