@@ -928,13 +928,13 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 IsNotBusyServer = false;
                 _thriftServiceManager.ChiefService.Execute(() =>
                 {
-                    BusyReason = "Удаляем устройство " + removedev.DisplayName;
+                    BusyReason = "Удаляем устройство " + removedev?.DisplayName;
                     _thriftServiceManager.ChiefService.RemoveDevice(removedevparam);
                 });
                 
                 // The log text mentions the recognised numbers only when the request also asked
                 // for them to be deleted.
-                string strlog = "Удалено устройство " + removedev.DisplayName
+                string strlog = "Удалено устройство " + removedev?.DisplayName
                      + ((removedevparam.IsRemoveRecognizedNumbers) ? " и его распознанные номера" : "")
                      + " с сервера " + DisplayName + ".";
                 Log.Info(strlog);
@@ -942,13 +942,13 @@ namespace PrideTo.IPRecord.Main.ViewModels
             }
             catch (IPR_Exception ed)
             {
-                Log.Warn("Ошибка во время удаления устройства " + removedev.DisplayName + ". Server: " + ed.Mymessage);
-                JournalList.LevelLog(ed.Level, "Ошибка во время удаления устройства " + removedev.DisplayName + ". Server: " + ed.Mymessage, true);
+                Log.Warn("Ошибка во время удаления устройства " + removedev?.DisplayName + ". Server: " + ed.Mymessage);
+                JournalList.LevelLog(ed.Level, "Ошибка во время удаления устройства " + removedev?.DisplayName + ". Server: " + ed.Mymessage, true);
             }
             catch (Exception e)
             {
-                Log.Error("Ошибка во время удаления устройства " + removedev.DisplayName + ". " + e.Message);
-                JournalList.Error("Ошибка во время удаления устройства " + removedev.DisplayName + ". " + e.Message, true);
+                Log.Error("Ошибка во время удаления устройства " + removedev?.DisplayName + ". " + e.Message);
+                JournalList.Error("Ошибка во время удаления устройства " + removedev?.DisplayName + ". " + e.Message, true);
             }
             finally
             {
