@@ -245,12 +245,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
                 _minimumSize = value;
                 // Once the minimum changes, a negative pending limit is raised to 0 and then
-                // capped at the minimum.
+                // raised to the minimum if still below it.
                 if (NewLimitsize < 0)
                 {
                     NewLimitsize = 0;
                 }
-                if (NewLimitsize > this.MinimumSize)
+                if (NewLimitsize < this.MinimumSize)
                 {
                     NewLimitsize = this.MinimumSize;
                 }
