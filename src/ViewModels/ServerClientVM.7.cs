@@ -288,8 +288,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
             try
             {
                 // Matches devices by host only, so any port or path difference is ignored. A
-                // malformed URL throws, and the method then returns null instead of failing.
-                return FindedDeviceList.FirstOrDefault(dvm => new Uri(dvm.Url, UriKind.RelativeOrAbsolute).Host == new Uri(host, UriKind.RelativeOrAbsolute).Host);
+                // missing URL throws, and the method then returns null instead of failing.
+                return FindedDeviceList.FirstOrDefault(dvm => GetAddressHost(dvm.Url) == GetAddressHost(host));
             }
             catch (Exception ex)
             {
