@@ -435,12 +435,14 @@ namespace PrideTo.IPRecord.Main.ViewModels
       catch (IPR_Exception gex)
       {
         IsAutorized = false;
+        IsFoundError = true;
         Log.Warn(string.Concat(new string[] { "Ошибка при поиске сервера ", DisplayName, " по адресу ", ConnectStr, ":", Port.ToString(), ". Server: ", gex.Mymessage }));
         JournalList.LevelLog(gex.Level, string.Concat(new string[] { "Ошибка при поиске сервера ", DisplayName, " по адресу ", ConnectStr, ":", Port.ToString(), ". Server: ", gex.Mymessage }), isShowToast);
       }
       catch (Exception ex)
       {
         IsAutorized = false;
+        IsFoundError = true;
 
         // While the reconnect timer runs, the log shows how many attempts remain. For example, a
         // maximum of 5 with 2 attempts made logs "Осталось 3".
