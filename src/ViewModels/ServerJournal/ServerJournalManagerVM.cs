@@ -2,6 +2,7 @@ using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using PrideTo.IPRecord.Main.Commands;
+using PrideTo.IPRecord.Main.Helpers;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace PrideTo.IPRecord.Main.ViewModels.ServerJournal
 {
@@ -492,7 +494,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.ServerJournal
         // WaitAll returns only after every task has finished, so the stack is complete before the
         // view is built from it.
         Task.WaitAll(tasklist.ToArray());
-        SetСombinedJournalEventList(stacklist.ToList());
+        HelperFunc.RunInDispatcher(() => SetСombinedJournalEventList(stacklist.ToList()), DispatcherPriority.Input);
       }
       catch (Exception ex)
       {
