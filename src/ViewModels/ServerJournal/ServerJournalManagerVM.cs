@@ -388,10 +388,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.ServerJournal
 
         case EJournalPeriod.Месяц:
           _fromTime = DateTime.Today.AddMonths(-1);
-          // A month back and a month forward lands on today, so the range ends at 23:59:59 today.
-          // AddMonths clamps the day, so from 31 March the range starts on 28 or 29 February and
-          // ends on 28 or 29 March.
-          _toTime = FromTime.AddMonths(1);
+          // The range ends at 23:59:59 today. AddMonths clamps the day, so from 31 March the range
+          // starts on 28 or 29 February.
+          _toTime = DateTime.Today;
           _toTime = _toTime.AddHours(23);
           _toTime = _toTime.AddMinutes(59);
           _toTime = _toTime.AddSeconds(59);
