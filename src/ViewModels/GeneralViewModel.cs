@@ -283,9 +283,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 // and loading continues.
                 if (File.Exists(_configPath.FullConfigName(ConfigFileNameGeneral)))
                 {
-                    TextReader tr2 = new StreamReader(_configPath.FullConfigName(ConfigFileNameGeneral));
-                    GeneralConfigObj = (GeneralConfig)xmlserializer.Deserialize(tr2);
-                    tr2.Close();
+                    using (TextReader tr2 = new StreamReader(_configPath.FullConfigName(ConfigFileNameGeneral)))
+                        GeneralConfigObj = (GeneralConfig)xmlserializer.Deserialize(tr2);
                 }
 
                 // A missing row height is filled with a default of 300 pixels, which is written

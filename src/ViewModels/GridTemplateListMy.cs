@@ -167,9 +167,9 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 {
                     return;
                 }
-                TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameGTL));
-                List<GridTemplate> ybconfigloaded = (List<GridTemplate>)formatter.Deserialize(reader);
-                reader.Close();
+                List<GridTemplate> ybconfigloaded;
+                using (TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameGTL)))
+                    ybconfigloaded = (List<GridTemplate>)formatter.Deserialize(reader);
                 ybconfigloaded.ForEach(templ => Add(new GridTemplateVM(templ, this)));
             }
             catch (Exception err)

@@ -2003,9 +2003,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 XmlSerializer deserializer = new XmlSerializer(typeof(MainConfig));
                 if (!File.Exists(_configPath.FullConfigName(ConfigFileNameMain)))
                     return true;
-                TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMain));
-                MainConfig = (MainConfig)deserializer.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMain)))
+                    MainConfig = (MainConfig)deserializer.Deserialize(reader);
 
                 return true;
             }
@@ -2043,9 +2042,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 XmlSerializer deserializer = new XmlSerializer(typeof(MainAlertWindowConfig));
                 if (!File.Exists(_configPath.FullConfigName(ConfigFileNameMainAlertWindow)))
                     return true;
-                TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMainAlertWindow));
-                this.MainAlertWindowConfig = (MainAlertWindowConfig) deserializer.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMainAlertWindow)))
+                    this.MainAlertWindowConfig = (MainAlertWindowConfig) deserializer.Deserialize(reader);
 
                 return true;
             }
@@ -2081,9 +2079,8 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 XmlSerializer deserializer = new XmlSerializer(typeof(MainGateControlWindowConfig));
                 if (!File.Exists(_configPath.FullConfigName(ConfigFileNameMainGateControlWindow)))
                     return true;
-                TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMainGateControlWindow));
-                this.MainGateControlWindowConfig = (MainGateControlWindowConfig)deserializer.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMainGateControlWindow)))
+                    this.MainGateControlWindowConfig = (MainGateControlWindowConfig)deserializer.Deserialize(reader);
 
                 return true;
             }
@@ -2151,9 +2148,9 @@ namespace PrideTo.IPRecord.Main.ViewModels
                     IsShowAddServerHelp = true;
                     return true;
                 }
-                TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameSCL));
-                List<ServerClient> ssc = (List<ServerClient>)deserializer.Deserialize(reader);
-                reader.Close();
+                List<ServerClient> ssc;
+                using (TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameSCL)))
+                    ssc = (List<ServerClient>)deserializer.Deserialize(reader);
 
                 IsShowAddServerHelp = ssc.Count == 0;
 

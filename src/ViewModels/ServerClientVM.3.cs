@@ -752,11 +752,9 @@ namespace PrideTo.IPRecord.Main.ViewModels
                     if (!File.Exists(_configPath.FullConfigName(ID + "_camclientlist.xml")))
                         return;
 
-                    TextReader reader = new StreamReader(_configPath.FullConfigName(ID + "_camclientlist.xml"));
-
                     // Use the Deserialize method to restore the object's state.
-                    _clientCameraConfigList = (List<ClientCameraConfig>)x.Deserialize(reader);
-                    reader.Close();
+                    using (TextReader reader = new StreamReader(_configPath.FullConfigName(ID + "_camclientlist.xml")))
+                        _clientCameraConfigList = (List<ClientCameraConfig>)x.Deserialize(reader);
                 }
             }
             catch (Exception ex)

@@ -439,9 +439,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                     if (!File.Exists(_configPath.FullConfigName(_InTerritoryCamListConfigFileName)))
                         return;
 
-                    TextReader reader = new StreamReader(_configPath.FullConfigName(_InTerritoryCamListConfigFileName));
-                    _config = (InTerritoryCarListConfig)serializer.Deserialize(reader);
-                    reader.Close();
+                    using (TextReader reader = new StreamReader(_configPath.FullConfigName(_InTerritoryCamListConfigFileName)))
+                        _config = (InTerritoryCarListConfig)serializer.Deserialize(reader);
                 }
             }
             catch (Exception e)

@@ -324,9 +324,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             {
                 XmlSerializer deserializer = new XmlSerializer(typeof(PlateReaderConfig));
                 if (!File.Exists(_configPath.FullConfigName(Server.ID + _plateReaderConfigListFileName))) return;
-                TextReader textReader = new StreamReader(_configPath.FullConfigName(Server.ID + _plateReaderConfigListFileName));
-                this._config = (PlateReaderConfig)deserializer.Deserialize(textReader);
-                textReader.Close();
+                using (TextReader textReader = new StreamReader(_configPath.FullConfigName(Server.ID + _plateReaderConfigListFileName)))
+                    this._config = (PlateReaderConfig)deserializer.Deserialize(textReader);
             }
             catch (Exception ex)
             {

@@ -73,9 +73,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
         XmlSerializer reader = new XmlSerializer(typeof(QueryConfig));
         if (!File.Exists(_configPath.FullConfigName(fileName)))
           return new QueryConfig();
-        TextReader textReader = new StreamReader(_configPath.FullConfigName(fileName));
-        var qcfg = (QueryConfig)reader.Deserialize(textReader);
-        textReader.Close();
+        QueryConfig qcfg;
+        using (TextReader textReader = new StreamReader(_configPath.FullConfigName(fileName)))
+          qcfg = (QueryConfig)reader.Deserialize(textReader);
         return qcfg;
       }
       catch (Exception exception)
@@ -94,9 +94,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
         XmlSerializer reader = new XmlSerializer(typeof(FilterConfig));
         if (!File.Exists(_configPath.FullConfigName(fileName)))
           return new FilterConfig();
-        TextReader textReader = new StreamReader(_configPath.FullConfigName(fileName));
-        var fcfg = (FilterConfig)reader.Deserialize(textReader);
-        textReader.Close();
+        FilterConfig fcfg;
+        using (TextReader textReader = new StreamReader(_configPath.FullConfigName(fileName)))
+          fcfg = (FilterConfig)reader.Deserialize(textReader);
         return fcfg;
       }
       catch (Exception exception)
@@ -209,9 +209,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
         XmlSerializer reader = new XmlSerializer(typeof(ExtendedConfig));
         if (!File.Exists(_configPath.FullConfigName(fileName)))
           return new ExtendedConfig();
-        TextReader textReader = new StreamReader(_configPath.FullConfigName(fileName));
-        var fcfg = (ExtendedConfig)reader.Deserialize(textReader);
-        textReader.Close();
+        ExtendedConfig fcfg;
+        using (TextReader textReader = new StreamReader(_configPath.FullConfigName(fileName)))
+          fcfg = (ExtendedConfig)reader.Deserialize(textReader);
         return fcfg;
       }
       catch (Exception exception)

@@ -1098,9 +1098,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.Report
                 // When the file is absent, nothing is notified, and the defaults from
                 // InitConfigDefault remain in effect.
                 if (!File.Exists(_configPath.FullConfigName(this._configFileName))) return;
-                TextReader textReader = new StreamReader(_configPath.FullConfigName(this._configFileName));
-                _config = (ReportVMConfig)xmlSerializer.Deserialize(textReader);
-                textReader.Close();
+                using (TextReader textReader = new StreamReader(_configPath.FullConfigName(this._configFileName)))
+                    _config = (ReportVMConfig)xmlSerializer.Deserialize(textReader);
                 // Saved entries overwrite the defaults by column type, and the list is rebuilt
                 // from the merged dictionary.
                 if (_config.ColumnList != null)

@@ -156,9 +156,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader.Export
                     return;
                 }
 
-                TextReader reader = new StreamReader(this._configPath.FullConfigName(ConfigFileName));
-                this._config = (PlateExportBaseConfig)xs.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(this._configPath.FullConfigName(ConfigFileName)))
+                    this._config = (PlateExportBaseConfig)xs.Deserialize(reader);
                 // Runs only after a successful deserialize, so a corrupt file leaves both the old
                 // config and the old properties untouched.
                 this.UpdateConfigProperty();
