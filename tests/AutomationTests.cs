@@ -16,7 +16,7 @@ namespace Tests
             return Get(s => s.GetExecutingDeviceList()).Single().Id;
         }
 
-        // ExecutingDeviceAddVM adds (id from the server), ExecutingDeviceBaseVM changes only what is sent and enables, ServerClientVM.7 removes.
+        // ExecutingDeviceAddVM adds (id from the server), ExecutingDeviceBaseVM changes only what is sent and enables, ServerClientVM.LookupsAndEvents removes.
         [Fact]
         public void ExecutingDeviceAddedChangedAndRemoved()
         {

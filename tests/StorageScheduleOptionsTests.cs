@@ -7,7 +7,7 @@ namespace Tests
 {
     public class StorageScheduleOptionsTests : StandInTests
     {
-        // ServerClientVM.4: AddGroupStorage, AddStorage into it, ChangeStorage moving it back, RemoveStorage, RemoveGroupStorage.
+        // ServerClientVM.SchedulesStoragesGroups: AddGroupStorage, AddStorage into it, ChangeStorage moving it back, RemoveStorage, RemoveGroupStorage.
         [Fact]
         public void StorageAddedToANewArchiveMovedAndRemoved()
         {
@@ -53,7 +53,7 @@ namespace Tests
             Assert.Equal(before, Get(s => s.ListSchedules()).Count);
         }
 
-        // ServerClientVM.3 and ServerClient.partial: each option set is read back where the client reads it, and reported.
+        // ServerClientVM.DevicesAndOptions and ServerClientVM.PicturesAndIntegrations: each option set is read back where the client reads it, and reported.
         [Fact]
         public void ServerOptionsAreSetReadBackAndReported()
         {
