@@ -1,4 +1,4 @@
-// Job 14: executing devices, and a gate trigger with its condition and action, opened from the gate control window.
+// Executing devices, and a gate trigger with its condition and action, opened from the gate control window.
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;

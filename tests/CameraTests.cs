@@ -1,4 +1,4 @@
-// Jobs 3, 4 and 10: cameras on the server and their archive, and a saved live-view template whose camera answers the live picture loop.
+// Cameras on the server and their archive, and a saved live-view template whose camera answers the live picture loop.
 using System.Xml.Serialization;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
@@ -10,7 +10,7 @@ namespace Tests
 {
     public class CameraTests : StandInTests
     {
-        // Search, add, DeviceVM's partial ChangeParam calls (general, record mode, plate rectangle, disable), recording, archive search (job 10), removal.
+        // Search, add, DeviceVM's partial ChangeParam calls (general, record mode, plate rectangle, disable), recording, archive search, removal.
         [Fact]
         public void CameraAddedEditedRecordedAndRemoved()
         {

@@ -1,4 +1,4 @@
-// Jobs 15 and 17: the server journal searched by period with an event's picture, and the server's data exported part by part.
+// The server journal searched by period with an event's picture, and the server's data exported part by part.
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using Xunit;

@@ -1,4 +1,4 @@
-// Jobs 11 to 13 (and box numbers of job 4): plate cameras and their recognitions, access types and access lists.
+// Plate cameras with their box numbers and recognitions, access types and access lists.
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;

@@ -1,4 +1,4 @@
-// Jobs 1, 2, 7 and 9: the server list in the config file, finding, signing in to and renaming a server, users and groups, licence; refusals.
+// The server list in the config file, finding, signing in to and renaming a server, users and groups, licence; refusals.
 using System.Xml.Serialization;
 using PrideTo.IPRecord.IPRThrift;
 using PrideTo.IPRecord.IPRThrift.IPRecordErrors;

@@ -1,4 +1,4 @@
-// Jobs 5, 6 and 8: storages and archives on the server's drives, schedules, server options.
+// Storages and archives on the server's drives, schedules, server options.
 using PrideTo.IPRecord.IPRThrift.IPRecordEvents;
 using PrideTo.IPRecord.IPRThrift.IPRecordTypes;
 using Xunit;
