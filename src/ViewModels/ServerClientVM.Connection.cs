@@ -404,7 +404,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
           Capabilities = new IPR_ServerCapabilitiesVM(si.Capabilities);
 
         // This must run after Capabilities is assigned, because it writes flags onto that object.
-        // If the server sent no capabilities, the object from an earlier search, or null, is used.
+        // If the server sent no capabilities, the object from an earlier search, or the default one, is used.
         SetupCapabilitiesByVersion(ProtocolVersion);
 
         if (si.__isset.plateDetectorOptions)
