@@ -18,7 +18,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         /// </summary>
         protected bool _hasError;
 
-        private Delegate1 func1Obj;
+        private RefreshFilterDelegate refreshFilterObj;
 
         /// <summary>
         /// Хранилище текущего доступа номера
@@ -58,7 +58,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         /// current copy itself, so later changes to Number, TypeID and Description write into the
         /// caller's object.
         /// </summary>
-        public IPR_AccessNumberVM(IPR_AccessNumber accessNumber, PlateReaderVM parentPlateReader, bool isCheckUnique, Delegate1 func1 = null)
+        public IPR_AccessNumberVM(IPR_AccessNumber accessNumber, PlateReaderVM parentPlateReader, bool isCheckUnique, RefreshFilterDelegate refreshFilter = null)
         {
             // Checked before Load, which reads accessNumber.__isset and would otherwise fail with
             // a NullReferenceException.
@@ -70,7 +70,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
             // list.
             _parentPlateReader = parentPlateReader;
 
-            // Load raises PropertyChanged for all properties before func1Obj is assigned, so
+            // Load raises PropertyChanged for all properties before refreshFilterObj is assigned, so
             // loading never invokes the callback.
             Load(accessNumber, isCheckUnique);
             
@@ -85,7 +85,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
 
             // Assigned last, so the callback fires only on NewNumber edits made after
             // construction.
-            func1Obj = func1;
+            refreshFilterObj = refreshFilter;
         }
 
         #region Методы сравнения для сортировки таблицы
@@ -294,8 +294,8 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
 
                 // The callback fires only when the value actually changes, and it runs before the
                 // parent recheck and the change notifications.
-                if (func1Obj != null)
-                    func1Obj();
+                if (refreshFilterObj != null)
+                    refreshFilterObj();
 
                 CheckParentListEqual();
 

@@ -19,7 +19,7 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         /// </summary>
         protected bool _hasError;        
 
-        private Delegate1 func1Obj;
+        private RefreshFilterDelegate refreshFilterObj;
 
         /// <summary>
         /// Тип доступа, управляемый сервером.
@@ -55,9 +55,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
         /// Представляет модель представления для элемента списка тип доступа с проверкой на наличие ошибок и применения/отмены изменений.
         /// </summary>
         /// <param name="accessType">Тип доступного поста.</param>
-        /// <param name="func1">Делегат проверки списка для редактирования.</param>
+        /// <param name="refreshFilter">Делегат проверки списка для редактирования.</param>
         /// <param name="parentPlateReader">Родительский PlateReaderVM.</param>
-        public IPR_AccessTypeVM(IPR_AccessType accessType, PlateReaderVM parentPlateReader, Delegate1 func1 = null)
+        public IPR_AccessTypeVM(IPR_AccessType accessType, PlateReaderVM parentPlateReader, RefreshFilterDelegate refreshFilter = null)
         {
             // The parameter name in the exception is "accessNumber" rather than "accessType";
             // callers matching on ParamName see that string.
@@ -71,10 +71,10 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                 // property, CheckAlert and the alert setters would throw on access.
                 _alertconfig = _parentPlateReader.GetAlertConfig(_parentPlateReader.GetAlertConfigList(), accessType.Id); 
             }
-            // Load must run before func1Obj is stored, so the property notifications raised while
+            // Load must run before refreshFilterObj is stored, so the property notifications raised while
             // loading never call the edit-check delegate.
             Load(accessType);            
-            func1Obj = func1;
+            refreshFilterObj = refreshFilter;
         }        
 
         /// <summary>
@@ -195,9 +195,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.PlateReader
                 _clientAccessType.Name = value;
                 // The optional delegate runs only for name edits and before the parent check, so
                 // it sees the new name already stored.
-                if(func1Obj != null)
+                if(refreshFilterObj != null)
                 {
-                    func1Obj();
+                    refreshFilterObj();
                 }
                 CheckParentListEqual();
                 OnPropertyChanged("NewName");
