@@ -68,8 +68,8 @@ namespace PrideTo.IPRecord.Main.Renderer
                 }
                 long duration;
                 // The graph gives the duration in 100 ns units.
-                Duration = (m_graph as IMediaSeeking)?.GetDuration(out duration) == 0 ? duration / 10000 : 0;
-                SetupFilterGraph((IFilterGraph)m_graph);
+                Duration = (m_graph as IMediaSeeking)?.GetDuration(out duration) == 0 ? duration / TimeSpan.TicksPerMillisecond : 0;
+                SetupFilterGraph(m_graph);
                 InvokeMediaOpened();
             }
             catch (Exception ex)
