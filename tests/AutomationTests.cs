@@ -31,7 +31,7 @@ namespace Tests
             Assert.Throws<IPR_Exception>(() => Run(s => s.RemoveExecutingDevice(id)));
         }
 
-        // ExecutingTriggerVM.AddToServer: action and condition first, then the trigger naming them; the gate window runs the action; removal trigger first.
+        // ExecutingTriggerVM.AddTriggerToServer: action and condition first, then the trigger naming them; the gate window runs the action; removal trigger first.
         [Fact]
         public void GateTriggerAddedOpensTheGateAndIsRemoved()
         {

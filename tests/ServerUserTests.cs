@@ -90,7 +90,7 @@ namespace Tests
             Assert.NotEmpty(Assert.Throws<IPR_Exception>(() => OnNewSession(s => s.GenerateLicenceFile(code))).Mymessage);
         }
 
-        // Every job's error handling: refusals come as IPR_Exception with the server's message and level, and the session goes on.
+        // Refusals come as IPR_Exception with the server's message and level, and the session goes on.
         [Fact]
         public void RefusalsComeAsIPR_ExceptionWithMessageAndLevel()
         {

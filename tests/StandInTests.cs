@@ -1,4 +1,4 @@
-// Base of the job tests: the stand-in server (stubs/Server) on a free loopback port, signed in as admin the way ServerClientVM connects.
+// Base of the tests against the stand-in server (stubs/Server): started on a free loopback port, signed in as admin the way ServerClientVM connects.
 using System.Net;
 using System.Net.Sockets;
 using PrideTo.IPRecord.IPRThrift;
@@ -44,7 +44,7 @@ namespace Tests
         protected void OnNewSession(Action<ThriftService> call) { var s = Manager.CreateNewSession(); s.Execute(() => call(s)); }
         // ServerClientVM's event timer: InitOpen and ListEvents on the event session.
         protected List<IPR_EventResult> Events() { Manager.EventService.InitOpen(); return Manager.EventService.ListEvents(); }
-        // ServerClientVM.AddDevicesOnServer: AddDevice on a session of its own, opened and closed around the call.
+        // ServerClientVM.AddDeviceOnServer: AddDevice on a session of its own, opened and closed around the call.
         protected string AddCamera(string url)
         {
             var s = Manager.CreateNewSession();
