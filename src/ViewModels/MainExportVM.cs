@@ -98,10 +98,7 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 XmlSerializer xml = new XmlSerializer(typeof(MainExportConfig));
                 if (!File.Exists(_configPath.FullConfigName(ConfigFileNameMainExport))) return true;
                 using (TextReader reader = new StreamReader(_configPath.FullConfigName(ConfigFileNameMainExport)))
-                {
                     mec = (MainExportConfig)xml.Deserialize(reader);
-                    reader.Close();  
-                }
                 ExportPath = mec.LastExportPath;
                 // The list is cleared before reloading. A missing ExportedVideoList in the file
                 // throws here, is caught, and shows a journal warning.
