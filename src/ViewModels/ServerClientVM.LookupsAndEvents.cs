@@ -106,9 +106,12 @@ namespace PrideTo.IPRecord.Main.ViewModels
                 Log.Warn("removeid == null");
                 return;
             }
-            // Can be null for an unknown id. Then removeexecdev.Name throws
-            // NullReferenceException, which the generic catch or logging cannot handle.
             var removeexecdev = GetExecutingDeviceByID(removeid);
+            if (removeexecdev == null)
+            {
+                Log.Warn("removeexecdev == null");
+                return;
+            }
             try
             {
                 IsNotBusyServer = false;
