@@ -1681,6 +1681,9 @@ namespace PrideTo.IPRecord.Main.ViewModels
 
             MainExport = new MainExportVM(this);
 
+            // Made before LoadConfig: the tasks it starts subscribe each loaded server to it.
+            CarList = new InTerritoryCarList(this);
+
             LoadConfig();
 
             GeneralViewModelList = new ObservableCollection<GeneralViewModel>();
@@ -1712,8 +1715,6 @@ namespace PrideTo.IPRecord.Main.ViewModels
             _reconnectServerMainTimer.Interval = TimeSpan.FromMilliseconds(15000);  
             _reconnectServerMainTimer.Tick += reconnectServerMainTimer_Tick;
             _reconnectServerMainTimer.Start();
-
-            CarList = new InTerritoryCarList(this);
         }
 
         /// <summary>
