@@ -482,8 +482,9 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingCondition
 
             NewCamId = CamId;
             // Reassigning the same list rebuilds NewDeviceList from the server camera IDs and
-            // recomputes unresolved ones.
-            CamList = CamList;
+            // recomputes unresolved ones; a camera field never loaded leaves it null.
+            if (CamList != null)
+                CamList = CamList;
             NewIsDirectionUnknown = IsDirectionUnknown;
             NewIsDirectionIn = IsDirectionIn;
             NewIsDirectionOut = IsDirectionOut;
@@ -497,15 +498,16 @@ namespace PrideTo.IPRecord.Main.ViewModels.ExecutingCondition
         private void UpdateAcceTypeListVM()
         {
             // The backing field is replaced and NewAccessTypeListVM raised at the end; the old
-            // handler stays attached to the previous collection.
+            // handler stays attached to the previous collection. The handler is attached after
+            // the fill, so an ID the server cannot resolve stays in NewAccessTypeList.
             _newAccessTypeListVM = new ObservableCollection<IPR_AccessTypeVM>();
-            _newAccessTypeListVM.CollectionChanged += OnNewAcesstTypeListChanged;
             foreach (string item in NewAccessTypeList)
             {
                 IPR_AccessTypeVM vm = Server.PlateReader.GetAccessTypeByID(item);
                 if (vm != null)
                     _newAccessTypeListVM.Add(vm);
             }
+            _newAccessTypeListVM.CollectionChanged += OnNewAcesstTypeListChanged;
             OnPropertyChanged("NewAccessTypeListVM");
         }
         #endregion      /*Base*/
