@@ -160,9 +160,8 @@ namespace PrideTo.IPRecord.Main.Helpers.DragAndDrop
 
             UpdateDragAdorner(e.GetPosition(itemsControl));
 
-            // Every drag-over marks the drop as an add, so the drop handler takes the insert
-            // branch and the swap and replace branches are not reached from this path.
-            _isAddDevice = true;
+            // A tile dragged within the grid is swapped on drop; any other data is added.
+            _isAddDevice = !(e.Data.GetData(e.Data.GetFormats()[0]) is GridTemplateItemVM);
             e.Effects = DragDropEffects.Copy;
             e.Handled = true;
         }
