@@ -189,11 +189,11 @@ namespace PrideTo.IPRecord.Main.ViewModels
             _isEqualWeek = true;
             OnPropertyChanged("Week");
 
-            // Assigning Name writes into the current _shedule, that is the previous object, before
-            // it is swapped out.
+            // _shedule is replaced first, so assigning Name writes into the new object and leaves
+            // the previous one as it was.
+            _shedule = shedule;
             NewName = Name = shedule.Name;
 
-            _shedule = shedule;
             OnPropertyChanged("OldWeek");
         }
 
