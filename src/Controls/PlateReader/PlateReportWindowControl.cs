@@ -49,10 +49,11 @@ namespace PrideTo.IPRecord.Main.Controls.PlateReader
             if (intPlateList == null) return;
             try
             {
-                // IndexOf returns -1 when the DataContext is not in the list, so after the
-                // increment this step goes to the first item.
+                // The report rows run oldest first, so the previous row is the one before. IndexOf
+                // returns -1 when the DataContext is not in the list; the decrement gives -2, and
+                // the method returns without changing anything.
                 var index = intPlateList.Items.IndexOf(DataContext);
-                index++;
+                index--;
                 if (index < 0) return;
                 if (index >= intPlateList.Items.Count)
                     return;
@@ -72,10 +73,10 @@ namespace PrideTo.IPRecord.Main.Controls.PlateReader
 
             try
             {
-                // IndexOf returns -1 when the DataContext is not in the list; the decrement gives
-                // -2, and the method returns without changing anything.
+                // IndexOf returns -1 when the DataContext is not in the list, so after the
+                // increment this step goes to the first item.
                 var index = intPlateList.Items.IndexOf(DataContext);
-                index--;
+                index++;
                 if (index < 0) return;
                 if (index >= intPlateList.Items.Count)
                     return;
